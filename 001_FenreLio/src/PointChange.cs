@@ -1,0 +1,20 @@
+namespace FenreLio
+{
+    internal class PointChange
+    {
+        public int X;
+        public float Value;
+        public float TargetValue;
+        /// <summary>
+        /// предыдущее значение, для производных
+        /// </summary>
+        public float OldValue;
+        public PointChange(int X, float value)
+        {
+            this.X = X;
+            this.TargetValue = value;
+            this.OldValue = 0;
+            this.Value = 0;
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using FenreLio.Store;
+
+namespace FenreLio.RequestAdapter
+{
+	public class StartQuickRegistrationRequestAdapter: RequestAdapter
+	{
+		public StartQuickRegistrationRequestAdapter (string accountNum, string email, string phone) : 
+			base(null, ERequestType.get)
+		{
+			AccountNumber = accountNum;
+			Email = email;
+			Phone = phone;
+		}
+
+		public bool LastRequestWasCreate {
+			get;
+			private set;
+		}
+
+		protected override async Task<string> SendRequest (CancellationToken token)
+		{
+			string method = "StartQuickRegistration";
+			string ans = await AppLk.RequestManager.Post(method, GetPostContent(), EService.main, token);
+			return ans;
+		}
+
+		private HttpContent GetPostContent()
+		{
+			System.Text.StringBuilder s = new System.Text.StringBuilder("{");
+			s.Append(string.Format("\"accountNumber\": \"{0}\"", AccountNumber.EscapeForJson()));
+			s.Append(string.Format(", \"email\": \"{0}\"", Email.EscapeForJson()));
+			s.Append(string.Format(", \"phone\": \"{0}\"", Phone.EscapeForJson()));
+			s.Append("}");
+			HttpContent httpContent = new StringContent(s.ToString());
+			httpContent.Headers.Clear();
+			httpContent.Headers.Add("Content-Type", "application/json");
+			return httpContent;
+		}
+
+		public string AccountNumber{ get; set;}
+		public string Email{ get; set;}
+		public string Phone{ get; set;}
+
+		protected override string Fill(Newtonsoft.Json.Linq.JObject root, CancellationToken cancellationToken)
+		{
+			string error = base.Fill (root, cancellationToken);
+			if (error != null)
+				return error;
+
+			return null;
+		}
+
+		public enum ErrorCodes
+		{
+			unknownAccount	= 201,
+			wrongEmail		= 211,
+			wrongPassword	= 212,
+			wrongPhone		= 213,
+			numberNotFound	= 214,
+			unavailable1C	= 251
+		}
+	}
+}
