@@ -16,7 +16,6 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 
-using LK.Core;
 
 using Uri = Android.Net.Uri;
 using AlertDialog = Android.Support.V7.App.AlertDialog;

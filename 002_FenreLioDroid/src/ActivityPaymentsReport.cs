@@ -11,8 +11,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 
-using AppLk;
-using FenreLio.Code;
 using ApplicationException = System.ApplicationException;
 using ListView = Android.Widget.ListView;
 
@@ -52,8 +50,8 @@ namespace FenreLio.Droid
 			layoutManager = new LinearLayoutManager(this);
 			recyclerView.SetLayoutManager(layoutManager);
 
-			adapter = new ListGroupByDateRecyclerAdapter<PaymentInfo>(this, recyclerView, Resource.Layout.row_simple1, 
-				Resource.Layout.divider_grouphed_by_year, new ViewFiller(), true);
+			adapter = new ListGroupByDateRecyclerAdapter<PaymentInfo>(this, recyclerView, Resource.Layout.divider_grouphed_by_year, 
+				Resource.Layout.row_simple1, new ViewFiller(), true);
 			adapter.NeedLoading += Adapter_NeedLoading;
 			adapter.AddPlaceInEnd = false;
 			recyclerView.SetAdapter(adapter);

@@ -10,7 +10,6 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using FenreLio;
-using FenreLio.Droid.Services;
 
 namespace FenreLio.Droid
 {

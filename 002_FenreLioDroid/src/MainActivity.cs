@@ -24,7 +24,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 
-using AppLk;
 using Java.IO;
 using Java.Net;
 using Java.Text;

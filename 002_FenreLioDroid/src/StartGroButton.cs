@@ -67,7 +67,7 @@ namespace FenreLio.Droid
             textView = FindViewById<TextView>(Resource.Id.TextView1);
             textViewAdd = FindViewById<TextView>(Resource.Id.TextView2);
             textViewDescr = FindViewById<TextView>(Resource.Id.TextView3);
-            imageView = FindViewById<AppCompatImageView>(Resource.Id.ImageView1);
+            imageView = FindViewById<AppCompatImageView>(Resource.Id.imageView);
             container = FindViewById<LinearLayout>(Resource.Id.Container);
             container.Click += ContainerClick;
         }
