@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using FenreLio.Rendering;
+using FenreLio.Rendering.Animations;
 namespace FenreLio
 {
     public class ChartBase : IDisposable
