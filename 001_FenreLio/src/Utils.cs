@@ -39,7 +39,7 @@ namespace FenreLio
         /// </summary>
         public static string GetPersonalFolder()
         {
-            return Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            return Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
         }
 
         /// <summary>

@@ -12,10 +12,10 @@ namespace FenreLio.Registration
         newRequest = 1,
         /// <summary>уточнённая заявка отправлена</summary>
         specifiedSended = 2,
-        /// <summary>заявка одобрена, осталось задать пароль</summary>
-        approved = 3,
         /// <summary>заявку нужно уточнить</summary>
-        needSpecify = 4,
+        needSpecify = 3,
+        /// <summary>заявка одобрена, осталось задать пароль</summary>
+        approved = 4,
         /// <summary>заявка отклонена</summary>
         rejected = 5,
         /// <summary>приглашение в офис</summary>

@@ -122,7 +122,7 @@ namespace FenreLio.Registration
                 case StartQuickRegistrationRequestAdapter.ErrorCodes.wrongPhone:
                     return "Номер телефона не совпадает с указанным в лицевом счёте";
                 case StartQuickRegistrationRequestAdapter.ErrorCodes.numberNotFound:
-                    return "Номер телефона не найден";
+                    return "В лицевом счёте нет телефона или e-mail для быстрой регистрации";
                 case StartQuickRegistrationRequestAdapter.ErrorCodes.unavailable1C:
                     return "Информация сейчас недоступна. Попробуйте позже.";
                 default:
