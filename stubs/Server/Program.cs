@@ -209,7 +209,11 @@ SessionGet("GetAbonentOneCInfo", (a, q) =>
 	};
 });
 
-SessionGet("GetAbonentVDGOInfo", (a, q) => new { LastVDGODateStr = a.Vdgo[0], NextVDGODateStr = a.Vdgo[1], InfoText = data.VdgoInfo });
+SessionGet("GetAbonentVDGOInfo", (a, q) =>
+{
+	var last = DateTime.Today.AddDays(-a.VdgoDaysAgo);
+	return new { LastVDGODateStr = last.ToString("dd.MM.yyyy"), NextVDGODateStr = last.AddYears(1).ToString("dd.MM.yyyy"), InfoText = data.VdgoInfo };
+});
 
 // Баланс, история, оплаты
 SessionGet("GetAbonentCalculationState", (a, q) =>
@@ -520,10 +524,9 @@ namespace FenreLio.Server
 	class Acc
 	{
 		public uint Number;
-		public int Group, CityId, StreetId, TenantCount;
+		public int Group, CityId, StreetId, TenantCount, VdgoDaysAgo;
 		public string Md5, Name, House, Flat, Email, Phone, AccountingType;
 		public float HeatedSquare;
-		public string[] Vdgo;
 		public DateTime? Inventory;
 		public bool SendHardCopy;
 		public bool? SendSoftCopy;
