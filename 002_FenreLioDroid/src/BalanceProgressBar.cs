@@ -256,7 +256,7 @@ namespace FenreLio.Droid
 			var captionX = MathExt.Lerp(captionXStart, captionXEnd, _CaptionParam);
 			canvas.DrawText(_Caption, captionX, captionY - _CaptionPaddingBottom, paintCaption);
 
-			var curr = Droid.Locale.Curr;
+			var curr = Locale.Curr;
 			var currSign = curr.CurrencySymbol;
 			paintCurrency.GetTextBounds(currSign, 0, currSign.Length, bounds);
 			canvas.DrawText(currSign, right - _ValuePaddingRight, captionY - _ValuePaddingBottom, paintCurrency);
@@ -377,7 +377,7 @@ namespace FenreLio.Droid
 		}
 
 		private void UpdateValueText() {
-			var valueText = Droid.Locale.CurrencyFormat(_Value);
+			var valueText = Locale.CurrencyFormat(_Value);
 			_ValueText = valueText.Substring(0, valueText.Length - 2);
 		}
 

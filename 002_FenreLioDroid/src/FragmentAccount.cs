@@ -157,7 +157,7 @@ namespace FenreLio.Droid
 
         private void FieldMeterModel_Click(object sender, EventArgs e)
         {
-            mainActivity.LoadFragment(Resource.Id.menuSettingsMain, true, true);
+            mainActivity.LoadFragment(Resource.Id.nav_main_meter, true, true);
         }
 
 		public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)

@@ -4,6 +4,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Views.Animations;
+using FenreLio.Rendering.Animations;
 
 namespace FenreLio.Droid
 {

@@ -6,13 +6,7 @@ namespace FenreLio.Droid
         /// <summary>Стиль диалогов</summary>
         public static int DialogStyle
         {
-            get
-            {
-                var account = AppLk.AccountManager.MainAccount;
-                if (account != null && account.ColorScheme == Account.EColorScheme.blue)
-                    return Resource.Style.MyAlertDialogTheme;
-                return Resource.Style.AlertDialogTheme;
-            }
+            get { return Resource.Style.AlertDialogTheme; }
         }
     }
 }

@@ -481,7 +481,7 @@ namespace FenreLio.Droid
 		{
 			switch (item.ItemId)
 			{
-				case Resource.Id.action_refresh:
+				case Resource.Id.menuRefresh:
 					RefreshClick();
 					break;
 			}
