@@ -18,6 +18,7 @@ using Android.Text;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
+using Android.Content.Res;
 using FenreLio;
 using AlertDialog = Android.App.AlertDialog;
 using Color = Android.Graphics.Color;
