@@ -67,7 +67,7 @@ namespace Android.Text
 		public ICharSequence Text { get; }
 	}
 
-	public interface IInputFilter { }
+	public interface IInputFilter : Android.Runtime.IJavaObject { }
 
 	/// <summary>Keeps the text at most Max characters long.</summary>
 	public class InputFilterLengthFilter : Java.Lang.Object, IInputFilter

@@ -13,7 +13,7 @@ using AndroidStandIn;
 
 namespace Android.Views
 {
-	public interface IViewParent
+	public interface IViewParent : Android.Runtime.IJavaObject
 	{
 		IViewParent Parent { get; }
 	}

@@ -33,12 +33,12 @@ namespace Android.Views
 		public void Inflate(int menuRes, IMenu menu) => Inflation.InflateMenu(ResourceTable.Menu(menuRes), (AndroidStandIn.Menu)menu);
 	}
 
-	public interface IMenu
+	public interface IMenu : Android.Runtime.IJavaObject
 	{
 		IMenuItem FindItem(int id);
 	}
 
-	public interface IMenuItem
+	public interface IMenuItem : Android.Runtime.IJavaObject
 	{
 		int ItemId { get; }
 		bool IsChecked { get; }
@@ -144,7 +144,7 @@ namespace Android.Views
 	{
 		readonly List<IOnGlobalLayoutListener> listeners = new List<IOnGlobalLayoutListener>();
 
-		public interface IOnGlobalLayoutListener
+		public interface IOnGlobalLayoutListener : Android.Runtime.IJavaObject
 		{
 			void OnGlobalLayout();
 		}
@@ -298,7 +298,7 @@ namespace Android.Views
 		MotionEvent down, last;
 		bool moved;
 
-		public interface IOnGestureListener
+		public interface IOnGestureListener : Android.Runtime.IJavaObject
 		{
 			bool OnDown(MotionEvent e);
 			bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
@@ -337,7 +337,7 @@ namespace Android.Views
 	/// <summary>Two-finger scaling; the stand-in's touch events carry one pointer, so no scale gesture begins.</summary>
 	public class ScaleGestureDetector : Java.Lang.Object
 	{
-		public interface IOnScaleGestureListener
+		public interface IOnScaleGestureListener : Android.Runtime.IJavaObject
 		{
 			bool OnScale(ScaleGestureDetector detector);
 			bool OnScaleBegin(ScaleGestureDetector detector);
@@ -349,7 +349,7 @@ namespace Android.Views
 		public bool OnTouchEvent(MotionEvent ev) => true;
 	}
 
-	public interface IWindowManager
+	public interface IWindowManager : Android.Runtime.IJavaObject
 	{
 		Display DefaultDisplay { get; }
 	}

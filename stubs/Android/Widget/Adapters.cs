@@ -13,7 +13,7 @@ using AndroidStandIn;
 
 namespace Android.Widget
 {
-	public interface IAdapter
+	public interface IAdapter : IJavaObject
 	{
 		int Count { get; }
 		Java.Lang.Object GetItem(int position);
@@ -30,7 +30,7 @@ namespace Android.Widget
 		View GetDropDownView(int position, View convertView, ViewGroup parent);
 	}
 
-	public interface IFilterable
+	public interface IFilterable : IJavaObject
 	{
 		Filter Filter { get; }
 	}
@@ -53,7 +53,7 @@ namespace Android.Widget
 	{
 		internal event Action Changed;
 		public abstract int Count { get; }
-		Java.Lang.Object IAdapter.GetItem(int position) => ItemObject(position);
+		public Java.Lang.Object GetItem(int position) => ItemObject(position);
 		internal abstract Java.Lang.Object ItemObject(int position);
 		public abstract long GetItemId(int position);
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
@@ -87,7 +87,7 @@ namespace Android.Widget
 		}
 
 		public override int Count => this.items.Count;
-		public T GetItem(int position) => this.items[position];
+		public new T GetItem(int position) => this.items[position];
 		internal override Java.Lang.Object ItemObject(int position) => JavaItem.Of(this.items[position]);
 		public override long GetItemId(int position) => position;
 
@@ -138,7 +138,7 @@ namespace Android.Widget
 		int generation;
 		protected Filter() { }
 
-		public interface IFilterListener
+		public interface IFilterListener : IJavaObject
 		{
 			void OnFilterComplete(int count);
 		}

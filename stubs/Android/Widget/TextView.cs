@@ -231,7 +231,7 @@ namespace Android.Widget
 		protected Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 
-	public interface ICheckable
+	public interface ICheckable : Android.Runtime.IJavaObject
 	{
 		bool Checked { get; set; }
 		void Toggle();

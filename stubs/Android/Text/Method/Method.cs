@@ -2,7 +2,7 @@
 // (the movement method that makes a text view's links clickable).
 namespace Android.Text.Method
 {
-	public interface IMovementMethod { }
+	public interface IMovementMethod : Android.Runtime.IJavaObject { }
 
 	public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
 	{

@@ -28,7 +28,7 @@ namespace Android.Views.InputMethods
 		public Java.Lang.ICharSequence HintText { get; set; }
 	}
 
-	public interface IInputConnection { }
+	public interface IInputConnection : Android.Runtime.IJavaObject { }
 
 	/// <summary>The connection a text view hands to the keyboard.</summary>
 	public class BaseInputConnection : Java.Lang.Object, IInputConnection

@@ -37,7 +37,7 @@ namespace Android.Support.V4.View
 		public ViewPager(Context context) : base(context) { }
 		public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-		public interface IOnPageChangeListener
+		public interface IOnPageChangeListener : Android.Runtime.IJavaObject
 		{
 			void OnPageScrollStateChanged(int state);
 			void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels);

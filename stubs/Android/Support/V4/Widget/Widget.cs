@@ -57,7 +57,7 @@ namespace Android.Support.V4.Widget
 		public DrawerLayout(Context context) : base(context) { }
 		public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-		public interface IDrawerListener
+		public interface IDrawerListener : Android.Runtime.IJavaObject
 		{
 			void OnDrawerClosed(View drawerView);
 			void OnDrawerOpened(View drawerView);
