@@ -343,6 +343,9 @@ namespace Android.Support.V4.App
 			return fragment;
 		}
 
+		public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object obj) =>
+			(this._Transaction ??= this._Manager.BeginTransaction()).Remove((Fragment)obj);
+
 		public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object obj)
 		{
 			var fragment = (Fragment)obj;
