@@ -23,9 +23,7 @@ namespace Android.Animation
 		}
 
 		readonly List<IAnimatorListener> _Listeners = new List<IAnimatorListener>();
-
 		public event EventHandler AnimationEnd;
-
 		public void AddListener(IAnimatorListener listener) => this._Listeners.Add(listener);
 
 		public void RemoveAllListeners()
@@ -35,13 +33,9 @@ namespace Android.Animation
 		}
 
 		public abstract long StartDelay { get; set; }
-
 		public abstract long Duration { get; }
-
 		public abstract bool IsStarted { get; }
-
 		public abstract void Start();
-
 		public abstract void Cancel();
 
 		internal void NotifyStart()
@@ -66,12 +60,10 @@ namespace Android.Animation
 		public class AnimatorUpdateEventArgs : EventArgs
 		{
 			public AnimatorUpdateEventArgs(ValueAnimator animation) { this.Animation = animation; }
-
 			public ValueAnimator Animation { get; }
 		}
 
 		const long FrameMillis = 16;
-
 		float[] _Values;
 		long _Duration = 300;
 		ITimeInterpolator _Interpolator;
@@ -79,19 +71,12 @@ namespace Android.Animation
 		int _Run;
 		float _Value;
 		bool _Started;
-
 		protected ValueAnimator(float[] values) { this.SetFloatValues(values); }
-
 		public static ValueAnimator OfFloat(params float[] values) => new ValueAnimator(values);
-
 		public event EventHandler<AnimatorUpdateEventArgs> Update;
-
 		public override long StartDelay { get; set; }
-
 		public override long Duration => this._Duration;
-
 		public override bool IsStarted => this._Started;
-
 		public Java.Lang.Object AnimatedValue => new Java.Lang.Float(this._Value);
 
 		public ValueAnimator SetDuration(long duration)
@@ -183,7 +168,6 @@ namespace Android.Animation
 		}
 
 		public static ObjectAnimator OfFloat(Java.Lang.Object target, string propertyName, params float[] values) => new ObjectAnimator(target, propertyName, values);
-
 		internal override void Animate(float value) => this._Property?.SetValue(this._Target, value);
 	}
 }

@@ -15,9 +15,7 @@ namespace Android.App
 	public class Application : Context
 	{
 		public static Context Context { get; internal set; }
-
 		protected Application(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
-
 		public virtual void OnCreate() { }
 	}
 
@@ -30,7 +28,6 @@ namespace Android.App
 	public class Activity : Context
 	{
 		internal enum State { Initial, Created, Started, Resumed, Paused, Stopped, Destroyed }
-
 		internal State LifeState;
 		internal Activity ResultTo;
 		internal int RequestCode = -1;
@@ -41,21 +38,13 @@ namespace Android.App
 		internal AndroidStandIn.Menu OptionsMenu;
 		bool _MenuPosted;
 		Window _Window;
-
 		public Activity() { }
-
 		public Intent Intent { get; set; }
-
 		public bool IsFinishing { get; internal set; }
-
 		public Window Window => this._Window ??= new Window(this);
-
 		public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-
 		public MenuInflater MenuInflater => new MenuInflater(this);
-
 		public View CurrentFocus => this.Window.DecorView.FindFocus();
-
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
 		protected virtual void OnRestart() { }
@@ -73,7 +62,6 @@ namespace Android.App
 
 		/// <summary>Назад: по умолчанию закрыть activity</summary>
 		public virtual void OnBackPressed() => this.Finish();
-
 		public void SetContentView(int layoutResID) => this.Window.SetContentView(layoutResID);
 
 		/// <summary>Заголовок: панели действий, если есть, иначе Label из [Activity]</summary>
@@ -88,7 +76,6 @@ namespace Android.App
 		}
 
 		string _Title;
-
 		internal virtual string ActionBarTitle { get => null; set { } }
 
 		/// <summary>Label из [Activity]; "@string/x" - строка ресурса</summary>
@@ -102,9 +89,7 @@ namespace Android.App
 		}
 
 		public View FindViewById(int id) => this.Window.DecorView.FindViewById(id);
-
 		public T FindViewById<T>(int id) where T : View => (T)this.FindViewById(id);
-
 		public void Finish() => Host.Finish(this);
 
 		public void SetResult(Result resultCode, Intent data)
@@ -114,9 +99,7 @@ namespace Android.App
 		}
 
 		public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, intent, requestCode);
-
 		public void StartActivityForResult(Type activityType, int requestCode) => this.StartActivityForResult(new Intent(this, activityType), requestCode);
-
 		public void RequestPermissions(string[] permissions, int requestCode) => Host.RequestPermissions(this, permissions, requestCode);
 
 		/// <summary>Меню пересоздаётся следующим сообщением цикла</summary>
@@ -140,7 +123,6 @@ namespace Android.App
 		}
 
 		internal virtual bool CreateFragmentsMenu(IMenu menu) => false;
-
 		internal virtual bool FragmentsItemSelected(IMenuItem item) => false;
 
 		/// <summary>Пункт меню: сначала activity, потом фрагменты</summary>
@@ -234,7 +216,6 @@ namespace Android.App
 	public sealed class IntentFilterAttribute : Attribute
 	{
 		public IntentFilterAttribute(string[] actions) { this.Actions = actions; }
-
 		public string[] Actions { get; }
 	}
 }

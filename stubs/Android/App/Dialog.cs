@@ -33,7 +33,6 @@ namespace Android.App
 		/// <summary>Кнопки по DialogButtonType: текст и действие</summary>
 		readonly SortedDictionary<int, (string Text, Action Click)> _Buttons = new SortedDictionary<int, (string, Action)>(Comparer<int>.Create((x, y) => y.CompareTo(x)));
 		readonly Dictionary<int, Button> _ButtonViews = new Dictionary<int, Button>();
-
 		public Dialog(Context context) : this(context, 0) { }
 
 		public Dialog(Context context, int themeResId)
@@ -43,15 +42,10 @@ namespace Android.App
 		}
 
 		public Context Context { get; }
-
 		public Window Window { get; }
-
 		public bool IsShowing { get; private set; }
-
 		internal bool CanceledOnTouchOutside { get; private set; } = true;
-
 		public event EventHandler CancelEvent;
-
 		public event EventHandler DismissEvent;
 
 		public void SetTitle(string title)
@@ -72,19 +66,12 @@ namespace Android.App
 		}
 
 		internal void SetAlertButton(int which, string text, Action click) => this._Buttons[which] = (text, click);
-
 		internal Button GetAlertButton(int which) => this._ButtonViews.TryGetValue(which, out var b) ? b : null;
-
 		public void SetCancelable(bool flag) => this._Cancelable = flag;
-
 		public void SetCanceledOnTouchOutside(bool cancel) => this.CanceledOnTouchOutside = cancel;
-
 		public View FindViewById(int id) => this.Window.DecorView.FindViewById(id);
-
 		public T FindViewById<T>(int id) where T : View => (T)this.FindViewById(id);
-
 		public virtual Bundle OnSaveInstanceState() => new Bundle();
-
 		public virtual void OnRestoreInstanceState(Bundle savedInstanceState) { }
 
 		public void Show()
@@ -173,9 +160,7 @@ namespace Android.App
 	public class AlertDialog : Dialog, IDialogInterface
 	{
 		protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { }
-
 		public void SetView(View view) => this.ContentView = view;
-
 		public void SetMessage(string message) => this.SetAlertMessage(message);
 
 		public void SetButton(int whichButton, string text, IDialogInterfaceOnClickListener listener) =>
@@ -186,14 +171,8 @@ namespace Android.App
 		public class Builder : Java.Lang.Object
 		{
 			readonly AlertDialog _Dialog;
-
 			public Builder(Context context, int themeResId) { this._Dialog = new AlertDialog(context, themeResId); }
-
-			public Builder SetTitle(string title)
-			{
-				this._Dialog.SetTitle(title);
-				return this;
-			}
+			public Builder SetTitle(string title) { this._Dialog.SetTitle(title); return this; }
 
 			public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler)
 			{
@@ -202,13 +181,7 @@ namespace Android.App
 				return this;
 			}
 
-			public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler)
-			{
-				this._Dialog.ListAdapter = adapter;
-				this._Dialog.ListClick = handler;
-				return this;
-			}
-
+			public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { this._Dialog.ListAdapter = adapter; this._Dialog.ListClick = handler; return this; }
 			public AlertDialog Create() => this._Dialog;
 
 			public AlertDialog Show()
@@ -227,9 +200,7 @@ namespace Android.App
 		}
 
 		public bool Indeterminate { get; set; }
-
 		public void SetIndeterminateDrawable(Android.Graphics.Drawables.Drawable d) => this.IndeterminateDrawable = d;
-
 		internal Android.Graphics.Drawables.Drawable IndeterminateDrawable { get; private set; }
 	}
 
@@ -239,7 +210,6 @@ namespace Android.App
 		public class DateSetEventArgs : EventArgs
 		{
 			public DateSetEventArgs(int year, int monthOfYear, int dayOfMonth) { this.Date = new DateTime(year, monthOfYear + 1, dayOfMonth); }
-
 			public DateTime Date { get; }
 		}
 

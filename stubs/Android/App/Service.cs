@@ -25,9 +25,7 @@ namespace Android.App
 
 		[return: GeneratedEnum]
 		public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
-
 		public abstract IBinder OnBind(Intent intent);
-
 		public virtual void OnDestroy() { }
 	}
 
@@ -46,13 +44,9 @@ namespace Android.App
 		}
 
 		public string Id { get; }
-
 		public string Name { get; }
-
 		public NotificationImportance Importance { get; }
-
 		public bool ShouldVibrate { get; private set; }
-
 		public void EnableVibration(bool vibration) => this.ShouldVibrate = vibration;
 	}
 
@@ -60,7 +54,6 @@ namespace Android.App
 	public class Notification : Java.Lang.Object
 	{
 		internal Notification() { }
-
 		public int Id { get; internal set; }
 		public string ChannelId { get; internal set; }
 		public string Title { get; internal set; }
@@ -75,9 +68,7 @@ namespace Android.App
 	public class NotificationManager : Java.Lang.Object
 	{
 		readonly Dictionary<string, NotificationChannel> _Channels = new Dictionary<string, NotificationChannel>();
-
 		internal NotificationManager() { }
-
 		public void CreateNotificationChannel(NotificationChannel channel) => this._Channels[channel.Id] = channel;
 
 		public void Notify(int id, Notification notification)

@@ -18,9 +18,7 @@ namespace Android.Content
 		public const string InputMethodService = "input_method";
 		public const string NotificationService = "notification";
 		public const string JobSchedulerService = "jobscheduler";
-
 		protected Context() { }
-
 		protected Context(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
 		public virtual Java.Lang.Object GetSystemService(string name)
@@ -37,27 +35,16 @@ namespace Android.Content
 		}
 
 		public Resources Resources => Resources.Instance;
-
 		public Context ApplicationContext => Android.App.Application.Context;
-
 		public string PackageName => Host.PackageName;
-
 		public PackageManager PackageManager => PackageManager.Instance;
-
 		public ContentResolver ContentResolver => ContentResolver.Instance;
-
 		public AssetManager Assets => AssetManager.Instance;
-
 		public string GetString(int resId) => this.Resources.GetString(resId);
-
 		public virtual void StartActivity(Intent intent) => Host.StartActivity(this, intent, -1);
-
 		public void StartActivity(Type type) => this.StartActivity(new Intent(this, type));
-
 		public ComponentName StartService(Intent service) => Host.StartService(service);
-
 		public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => Inflation.ObtainStyledAttributes(this, set, attrs);
-
 		public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => Inflation.ObtainStyledAttributes(this, set, attrs);
 
 		/// <summary>Внешняя папка приложения: $HOME/external/&lt;type&gt;</summary>
@@ -82,13 +69,9 @@ namespace Android.Content
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionPick = "android.intent.action.PICK";
-
 		Bundle _Extras;
-
 		public Intent(Context packageContext, Type type) { this.ComponentType = type; }
-
 		public Intent() { }
-
 		public Intent(string action) { this.Action = action; }
 
 		public Intent(string action, Android.Net.Uri uri)
@@ -109,13 +92,9 @@ namespace Android.Content
 
 		/// <summary>Класс получателя (Activity/Service), или null для чужих приложений</summary>
 		internal Type ComponentType { get; }
-
 		public string Action { get; }
-
 		public Android.Net.Uri Data { get; private set; }
-
 		public ActivityFlags Flags { get; private set; }
-
 		public Bundle Extras => this._Extras == null ? null : new Bundle(this._Extras);
 
 		Intent Put(string name, object value)
@@ -130,24 +109,13 @@ namespace Android.Content
 		public Intent PutExtra(string name, double value) => this.Put(name, value);
 		public Intent PutExtra(string name, bool value) => this.Put(name, value);
 		public Intent PutExtra(string name, IParcelable value) => this.Put(name, value);
-
 		public string GetStringExtra(string name) => this._Extras?.Get<string>(name, null);
 		public bool GetBooleanExtra(string name, bool defaultValue) => this._Extras == null ? defaultValue : this._Extras.Get(name, defaultValue);
 		public int GetIntExtra(string name, int defaultValue) => this._Extras == null ? defaultValue : this._Extras.Get(name, defaultValue);
 		public float GetFloatExtra(string name, float defaultValue) => this._Extras == null ? defaultValue : this._Extras.Get(name, defaultValue);
 		public Java.Lang.Object GetParcelableExtra(string name) => this._Extras?.Get<IParcelable>(name, null) as Java.Lang.Object;
-
-		public Intent SetData(Android.Net.Uri data)
-		{
-			this.Data = data;
-			return this;
-		}
-
-		public Intent AddFlags(ActivityFlags flags)
-		{
-			this.Flags |= flags;
-			return this;
-		}
+		public Intent SetData(Android.Net.Uri data) { this.Data = data; return this; }
+		public Intent AddFlags(ActivityFlags flags) { this.Flags |= flags; return this; }
 
 		/// <summary>Кто откроет intent: класс приложения или "чужое" приложение по действию (браузер, звонилка, галерея, камера)</summary>
 		public ComponentName ResolveActivity(PackageManager pm) =>
@@ -161,13 +129,9 @@ namespace Android.Content
 	public class ComponentName : Java.Lang.Object
 	{
 		public ComponentName(Context pkg, Java.Lang.Class cls) { this.Type = cls.Type; }
-
 		internal ComponentName(Type type) { this.Type = type; }
-
 		internal ComponentName(string outsideAction) { this.OutsideAction = outsideAction; }
-
 		internal Type Type { get; }
-
 		internal string OutsideAction { get; }
 	}
 
@@ -199,7 +163,6 @@ namespace Android.Content
 	public class DialogClickEventArgs : EventArgs
 	{
 		public DialogClickEventArgs(int which) { this.Which = which; }
-
 		public int Which { get; }
 	}
 

@@ -9,29 +9,20 @@ namespace Android.Graphics
 	public struct Color : IEquatable<Color>
 	{
 		readonly int _Argb;
-
 		public Color(int argb) { this._Argb = argb; }
-
 		public Color(int r, int g, int b) : this(r, g, b, 255) { }
-
 		public Color(int r, int g, int b, int a) { this._Argb = (a & 0xFF) << 24 | (r & 0xFF) << 16 | (g & 0xFF) << 8 | (b & 0xFF); }
-
 		public Color(byte r, byte g, byte b, byte a) : this((int)r, g, b, a) { }
-
 		public byte A => (byte)(this._Argb >> 24);
 		public byte R => (byte)(this._Argb >> 16);
 		public byte G => (byte)(this._Argb >> 8);
 		public byte B => (byte)this._Argb;
-
 		public static Color Black => new Color(0, 0, 0);
-
 		public int ToArgb() => this._Argb;
-
 		public bool Equals(Color other) => this._Argb == other._Argb;
 		public override bool Equals(object obj) => obj is Color c && this.Equals(c);
 		public override int GetHashCode() => this._Argb;
 		public override string ToString() => "#" + ((uint)this._Argb).ToString("X8");
-
 		public static bool operator ==(Color left, Color right) => left._Argb == right._Argb;
 		public static bool operator !=(Color left, Color right) => left._Argb != right._Argb;
 		public static implicit operator int(Color color) => color._Argb;
@@ -56,18 +47,11 @@ namespace Android.Graphics
 
 	public class Typeface : Java.Lang.Object
 	{
-		Typeface(string family, TypefaceStyle style)
-		{
-			this.Family = family;
-			this.Style = style;
-		}
+		Typeface(string family, TypefaceStyle style) { this.Family = family; this.Style = style; }
 
 		internal string Family { get; }
-
 		public TypefaceStyle Style { get; }
-
 		public static Typeface Default { get; } = new Typeface("sans-serif", TypefaceStyle.Normal);
-
 		public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface((family ?? Default).Family, style);
 
 		/// <summary>Шрифт из папки Assets приложения; нет файла - исключение, как на телефоне</summary>
@@ -81,34 +65,12 @@ namespace Android.Graphics
 
 	public class Paint : Java.Lang.Object
 	{
-		public sealed class Style : Java.Lang.Object
-		{
-			Style() { }
-			public static readonly Style Fill = new Style();
-			public static readonly Style Stroke = new Style();
-			public static readonly Style FillAndStroke = new Style();
-		}
-
-		public sealed class Cap : Java.Lang.Object
-		{
-			Cap() { }
-			public static readonly Cap Butt = new Cap();
-			public static readonly Cap Round = new Cap();
-		}
-
-		public sealed class Align : Java.Lang.Object
-		{
-			Align() { }
-			public static readonly Align Left = new Align();
-			public static readonly Align Center = new Align();
-			public static readonly Align Right = new Align();
-		}
-
+		public sealed class Style : Java.Lang.Object { Style() { } public static readonly Style Fill = new Style(), Stroke = new Style(), FillAndStroke = new Style(); }
+		public sealed class Cap : Java.Lang.Object { Cap() { } public static readonly Cap Butt = new Cap(), Round = new Cap(); }
+		public sealed class Align : Java.Lang.Object { Align() { } public static readonly Align Left = new Align(), Center = new Align(), Right = new Align(); }
 		Style _Style = Style.Fill;
 		PaintFlags _Flags;
-
 		public Paint() { }
-
 		public Paint(PaintFlags flags) { this._Flags = flags; }
 
 		public bool AntiAlias
@@ -135,7 +97,6 @@ namespace Android.Graphics
 		internal PathEffect PathEffect { get; private set; }
 		internal Xfermode Xfermode { get; private set; }
 		internal Typeface Typeface { get; private set; }
-
 		public void SetStyle(Style style) => this._Style = style;
 		public Style GetStyle() => this._Style;
 		public Shader SetShader(Shader shader) => this.Shader = shader;
@@ -161,24 +122,14 @@ namespace Android.Graphics
 	public class Rect : Java.Lang.Object
 	{
 		public Rect() { }
-
 		public Rect(int left, int top, int right, int bottom) { this.Set(left, top, right, bottom); }
-
 		public int Left { get; set; }
 		public int Top { get; set; }
 		public int Right { get; set; }
 		public int Bottom { get; set; }
-
 		public int Width() => this.Right - this.Left;
 		public int Height() => this.Bottom - this.Top;
-
-		public void Set(int left, int top, int right, int bottom)
-		{
-			this.Left = left;
-			this.Top = top;
-			this.Right = right;
-			this.Bottom = bottom;
-		}
+		public void Set(int left, int top, int right, int bottom) { this.Left = left; this.Top = top; this.Right = right; this.Bottom = bottom; }
 	}
 
 	public class RectF : Java.Lang.Object
@@ -187,37 +138,23 @@ namespace Android.Graphics
 		public float Top;
 		public float Right;
 		public float Bottom;
-
-		public RectF(float left, float top, float right, float bottom)
-		{
-			this.Left = left;
-			this.Top = top;
-			this.Right = right;
-			this.Bottom = bottom;
-		}
+		public RectF(float left, float top, float right, float bottom) { this.Left = left; this.Top = top; this.Right = right; this.Bottom = bottom; }
 	}
 
 	public class Point : Java.Lang.Object
 	{
 		public int X;
 		public int Y;
-
 		public Point() { }
 	}
 
 	public class Path : Java.Lang.Object
 	{
-		public sealed class Direction : Java.Lang.Object
-		{
-			Direction() { }
-			public static readonly Direction Cw = new Direction();
-		}
+		public sealed class Direction : Java.Lang.Object { Direction() { } public static readonly Direction Cw = new Direction(); }
 
 		/// <summary>Контур как список отрезков/фигур (для отладки), пикселей нет</summary>
 		internal readonly List<string> Segments = new List<string>();
-
 		public Path() { }
-
 		public void MoveTo(float x, float y) => this.Segments.Add($"M{x},{y}");
 		public void LineTo(float x, float y) => this.Segments.Add($"L{x},{y}");
 		public void AddCircle(float x, float y, float radius, Direction dir) => this.Segments.Add($"C{x},{y},{radius}");
@@ -227,7 +164,6 @@ namespace Android.Graphics
 	public class Matrix : Java.Lang.Object
 	{
 		readonly float[] _Values = { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
-
 		public Matrix() { }
 
 		/// <summary>M' = R(degrees) * M</summary>
@@ -244,10 +180,7 @@ namespace Android.Graphics
 			return true;
 		}
 
-		public void SetScale(float sx, float sy)
-		{
-			Array.Copy(new float[] { sx, 0, 0, 0, sy, 0, 0, 0, 1 }, this._Values, 9);
-		}
+		public void SetScale(float sx, float sy) => Array.Copy(new float[] { sx, 0, 0, 0, sy, 0, 0, 0, 1 }, this._Values, 9);
 
 		public bool PostTranslate(float dx, float dy)
 		{
@@ -265,11 +198,7 @@ namespace Android.Graphics
 	/// <summary>Картинка: хранит только размеры</summary>
 	public class Bitmap : Java.Lang.Object
 	{
-		public sealed class Config : Java.Lang.Object
-		{
-			Config() { }
-			public static readonly Config Argb8888 = new Config();
-		}
+		public sealed class Config : Java.Lang.Object { Config() { } public static readonly Config Argb8888 = new Config(); }
 
 		internal Bitmap(int width, int height)
 		{
@@ -280,11 +209,8 @@ namespace Android.Graphics
 		}
 
 		public int Width { get; }
-
 		public int Height { get; }
-
 		public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
-
 		public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height) => CreateBitmap(source, x, y, width, height, null, false);
 
 		public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
@@ -375,16 +301,12 @@ namespace Android.Graphics
 	{
 		int _SaveCount = 1;
 		readonly List<string> _Texts = new List<string>();
-
 		public Canvas() { }
-
 		public Canvas(Bitmap bitmap) { this.Bitmap = bitmap; }
-
 		internal Bitmap Bitmap { get; }
 
 		/// <summary>Тексты, нарисованные на этом холсте (для экрана устройства)</summary>
 		public IReadOnlyList<string> DrawnTexts => this._Texts;
-
 		public int Save() => this._SaveCount++;
 
 		public void Restore()
@@ -412,13 +334,7 @@ namespace Android.Graphics
 
 	public class PorterDuff : Java.Lang.Object
 	{
-		public sealed class Mode : Java.Lang.Object
-		{
-			Mode() { }
-			public static readonly Mode Clear = new Mode();
-			public static readonly Mode SrcIn = new Mode();
-			public static readonly Mode SrcAtop = new Mode();
-		}
+		public sealed class Mode : Java.Lang.Object { Mode() { } public static readonly Mode Clear = new Mode(), SrcIn = new Mode(), SrcAtop = new Mode(); }
 	}
 
 	public class Xfermode : Java.Lang.Object { }
@@ -426,17 +342,12 @@ namespace Android.Graphics
 	public class PorterDuffXfermode : Xfermode
 	{
 		public PorterDuffXfermode(PorterDuff.Mode mode) { this.Mode = mode; }
-
 		internal PorterDuff.Mode Mode { get; }
 	}
 
 	public class Shader : Java.Lang.Object
 	{
-		public sealed class TileMode : Java.Lang.Object
-		{
-			TileMode() { }
-			public static readonly TileMode Clamp = new TileMode();
-		}
+		public sealed class TileMode : Java.Lang.Object { TileMode() { } public static readonly TileMode Clamp = new TileMode(); }
 	}
 
 	public class LinearGradient : Shader

@@ -53,12 +53,10 @@ namespace AndroidStandIn
 		static int _OutsideRequest;
 		static int _StartId;
 		static Java.Lang.Object _InputMethodManager;
-
 		public static string ResourcesDir { get; private set; }
 		public static string PackageName { get; private set; }
 		internal static string VersionName { get; private set; }
 		internal static int VersionCode { get; private set; }
-
 		public static IReadOnlyList<Activity> Activities => _Activities;
 		public static Activity CurrentActivity => _Activities.LastOrDefault();
 		public static IMenu OptionsMenu => CurrentActivity?.OptionsMenu;
@@ -69,7 +67,6 @@ namespace AndroidStandIn
 		public static List<Intent> OutsideIntents { get; } = new List<Intent>();
 		public static List<Notification> Notifications { get; } = new List<Notification>();
 		public static bool AllowPermissions { get; set; } = true;
-
 		internal static NotificationManager NotificationManager { get; } = new NotificationManager();
 		internal static JobScheduler JobScheduler { get; } = new JobScheduler();
 		internal static Java.Lang.Object WindowManager => AndroidStandIn.WindowManager.Instance;
@@ -284,9 +281,7 @@ namespace AndroidStandIn
 		}
 
 		internal static string GalleryFile(Android.Net.Uri uri) => _Gallery.TryGetValue(uri.ToString(), out var path) ? path : null;
-
 		internal static void DialogShown(Dialog d) => _Dialogs.Add(d);
-
 		internal static void DialogGone(Dialog d) => _Dialogs.Remove(d);
 
 		internal static void RequestPermissions(Activity a, string[] permissions, int requestCode) => UiLoop.Main.Post(() =>

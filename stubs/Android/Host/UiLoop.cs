@@ -16,7 +16,6 @@ namespace AndroidStandIn
 
 		/// <summary>Сколько ждать после затишья поздних ответов (сеть, таймеры), мс реального времени</summary>
 		const int QuietMillis = 50;
-
 		readonly object _Lock = new object();
 		readonly Queue<Action> _Queue = new Queue<Action>();
 		readonly SortedDictionary<(long Due, long Seq), Action> _Delayed = new SortedDictionary<(long, long), Action>();
@@ -182,17 +181,11 @@ namespace AndroidStandIn
 		sealed class LoopContext : SynchronizationContext
 		{
 			readonly UiLoop _Loop;
-
 			public LoopContext(UiLoop loop) { this._Loop = loop; }
-
 			public override void Post(SendOrPostCallback d, object state) => this._Loop.Post(() => d(state));
-
 			public override void Send(SendOrPostCallback d, object state) => this._Loop.Invoke(() => d(state));
-
 			public override void OperationStarted() => this._Loop.Pulse(() => ++this._Loop._Operations);
-
 			public override void OperationCompleted() => this._Loop.Pulse(() => --this._Loop._Operations);
-
 			public override SynchronizationContext CreateCopy() => this;
 		}
 	}

@@ -6,7 +6,6 @@ namespace Android.Net
 	public abstract class Uri : Java.Lang.Object, IParcelable
 	{
 		public static Uri Parse(string uriString) => new StringUri(uriString);
-
 		public static Uri FromFile(Java.IO.File file) => new StringUri("file://" + file.AbsolutePath);
 
 		/// <summary>"content", "file", "tel", "http"...</summary>
@@ -38,9 +37,7 @@ namespace Android.Net
 	internal sealed class StringUri : Uri
 	{
 		readonly string _Text;
-
 		public StringUri(string text) { this._Text = text; }
-
 		public override string ToString() => this._Text;
 	}
 }

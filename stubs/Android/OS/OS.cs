@@ -6,7 +6,6 @@ using Android.Util;
 namespace Android.OS
 {
 	public interface IParcelable : IJavaObject { }
-
 	public interface IBinder : IJavaObject { }
 
 	public class Binder : Java.Lang.Object, IBinder
@@ -37,21 +36,15 @@ namespace Android.OS
 	public sealed class Bundle : Java.Lang.Object, IParcelable
 	{
 		readonly Dictionary<string, object> _Map;
-
 		public Bundle() { this._Map = new Dictionary<string, object>(); }
-
 		public Bundle(Bundle b) { this._Map = new Dictionary<string, object>(b._Map); }
-
 		internal void Put(string key, object value) => this._Map[key] = value;
-
 		internal T Get<T>(string key, T defaultValue) => this._Map.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
-
 		public void PutString(string key, string value) => this.Put(key, value);
 		public void PutInt(string key, int value) => this.Put(key, value);
 		public void PutBoolean(string key, bool value) => this.Put(key, value);
 		public void PutLong(string key, long value) => this.Put(key, value);
 		public void PutIntArray(string key, int[] value) => this.Put(key, value);
-
 		public string GetString(string key) => this.Get<string>(key, null);
 		public int GetInt(string key) => this.Get(key, 0);
 		public bool GetBoolean(string key) => this.Get(key, false);
@@ -84,12 +77,10 @@ namespace Android.OS
 	public sealed class Parcel : Java.Lang.Object
 	{
 		readonly Queue<object> _Values = new Queue<object>();
-
 		public void WriteLong(long val) => this._Values.Enqueue(val);
 		public void WriteInt(int val) => this._Values.Enqueue(val);
 		public void WriteString(string val) => this._Values.Enqueue(val);
 		public void WriteSparseArray(SparseArray val) => this._Values.Enqueue(val);
-
 		public long ReadLong() => (long)this._Values.Dequeue();
 		public int ReadInt() => (int)this._Values.Dequeue();
 		public string ReadString() => (string)this._Values.Dequeue();

@@ -17,7 +17,6 @@ namespace Android.Runtime
 	public sealed class RegisterAttribute : Attribute
 	{
 		public RegisterAttribute(string name) { this.Name = name; }
-
 		public string Name { get; }
 	}
 

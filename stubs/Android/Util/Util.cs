@@ -41,11 +41,8 @@ namespace Android.Util
 	public class SparseArray : Java.Lang.Object
 	{
 		readonly Dictionary<int, Java.Lang.Object> _Map = new Dictionary<int, Java.Lang.Object>();
-
 		public SparseArray() { }
-
 		public void Put(int key, Java.Lang.Object value) => this._Map[key] = value;
-
 		public Java.Lang.Object Get(int key) => this._Map.TryGetValue(key, out var v) ? v : null;
 	}
 

@@ -15,18 +15,14 @@ namespace Android.App.Job
 	public abstract class JobService : Service
 	{
 		public abstract bool OnStartJob(JobParameters @params);
-
 		public abstract bool OnStopJob(JobParameters @params);
-
 		public void JobFinished(JobParameters @params, bool wantsReschedule) => Host.JobFinished(@params, wantsReschedule);
-
 		public sealed override IBinder OnBind(Intent intent) => null;
 	}
 
 	public class JobParameters : Java.Lang.Object
 	{
 		internal JobParameters(int jobId) { this.JobId = jobId; }
-
 		public int JobId { get; }
 	}
 
@@ -52,31 +48,10 @@ namespace Android.App.Job
 				this._Job.Service = jobService;
 			}
 
-			public Builder SetRequiredNetworkType(NetworkType networkType)
-			{
-				this._Job.NetworkType = networkType;
-				return this;
-			}
-
-			public Builder SetRequiresDeviceIdle(bool requiresDeviceIdle)
-			{
-				this._Job.IsRequireDeviceIdle = requiresDeviceIdle;
-				return this;
-			}
-
-			public Builder SetPeriodic(long intervalMillis)
-			{
-				this._Job.IsPeriodic = true;
-				this._Job.IntervalMillis = intervalMillis;
-				return this;
-			}
-
-			public Builder SetPersisted(bool isPersisted)
-			{
-				this._Job.IsPersisted = isPersisted;
-				return this;
-			}
-
+			public Builder SetRequiredNetworkType(NetworkType networkType) { this._Job.NetworkType = networkType; return this; }
+			public Builder SetRequiresDeviceIdle(bool requiresDeviceIdle) { this._Job.IsRequireDeviceIdle = requiresDeviceIdle; return this; }
+			public Builder SetPeriodic(long intervalMillis) { this._Job.IsPeriodic = true; this._Job.IntervalMillis = intervalMillis; return this; }
+			public Builder SetPersisted(bool isPersisted) { this._Job.IsPersisted = isPersisted; return this; }
 			public JobInfo Build() => this._Job;
 		}
 	}
@@ -84,11 +59,8 @@ namespace Android.App.Job
 	public class JobScheduler : Java.Lang.Object
 	{
 		public const int ResultSuccess = 1;
-
 		readonly List<JobInfo> _Jobs = new List<JobInfo>();
-
 		internal JobScheduler() { }
-
 		public IList<JobInfo> AllPendingJobs => this._Jobs.ToArray();
 
 		public int Schedule(JobInfo job)

@@ -25,11 +25,8 @@ namespace Android.Content.PM
 	public class PackageInfo : Java.Lang.Object
 	{
 		internal PackageInfo() { }
-
 		public string PackageName { get; internal set; }
-
 		public string VersionName { get; internal set; }
-
 		public int VersionCode { get; internal set; }
 	}
 

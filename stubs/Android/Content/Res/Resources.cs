@@ -25,7 +25,6 @@ namespace Android.Content.Res
 		}
 
 		public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
-
 		public Configuration Configuration { get; } = new Configuration();
 
 		/// <summary>Строки; две строки платформы (ОК/Отмена) - как на русском телефоне</summary>

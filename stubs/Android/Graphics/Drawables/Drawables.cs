@@ -5,22 +5,16 @@ namespace Android.Graphics.Drawables
 	{
 		/// <summary>Цветовой фильтр (цвет и режим) - только состояние</summary>
 		internal Color? FilterColor { get; private set; }
-
 		public void SetColorFilter(Color color, PorterDuff.Mode mode) => this.FilterColor = color;
-
 		public virtual int IntrinsicWidth => -1;
-
 		public virtual int IntrinsicHeight => -1;
 	}
 
 	public class BitmapDrawable : Drawable
 	{
 		public BitmapDrawable(Android.Content.Res.Resources res, Bitmap bitmap) { this.Bitmap = bitmap; }
-
 		public Bitmap Bitmap { get; }
-
 		public override int IntrinsicWidth => this.Bitmap?.Width ?? -1;
-
 		public override int IntrinsicHeight => this.Bitmap?.Height ?? -1;
 	}
 
@@ -28,7 +22,6 @@ namespace Android.Graphics.Drawables
 	internal sealed class ResourceDrawable : Drawable
 	{
 		public ResourceDrawable(int id) { this.Id = id; }
-
 		public int Id { get; }
 	}
 }

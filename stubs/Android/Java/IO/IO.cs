@@ -6,7 +6,6 @@ namespace Java.IO
 	public class File : Java.Lang.Object
 	{
 		public File(string path) { this.AbsolutePath = path; }
-
 		public string AbsolutePath { get; }
 
 		public static File CreateTempFile(string prefix, string suffix, File directory)

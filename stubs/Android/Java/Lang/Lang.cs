@@ -8,11 +8,8 @@ namespace Java.Lang
 	public class Object : IJavaObject, IDisposable
 	{
 		public Object() { }
-
 		protected Object(IntPtr handle, JniHandleOwnership transfer) { }
-
 		public bool IsDisposed { get; private set; }
-
 		public Class Class => Class.FromType(this.GetType());
 
 		public void Dispose()
@@ -33,9 +30,7 @@ namespace Java.Lang
 	public sealed class Float : Object
 	{
 		public Float(float value) { this.Value = value; }
-
 		public float Value { get; }
-
 		public override string ToString() => this.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 	}
 
@@ -44,9 +39,7 @@ namespace Java.Lang
 	public sealed class String : Object, ICharSequence
 	{
 		readonly string _Value;
-
 		public String(string s) { this._Value = s; }
-
 		public override string ToString() => this._Value;
 	}
 
@@ -58,9 +51,7 @@ namespace Java.Lang
 	public sealed class Runnable : Object, IRunnable
 	{
 		readonly Action _Handler;
-
 		public Runnable(Action handler) { this._Handler = handler; }
-
 		public void Run() => this._Handler();
 	}
 
@@ -69,7 +60,6 @@ namespace Java.Lang
 		Class(Type type) { this.Type = type; }
 
 		internal Type Type { get; }
-
 		public static Class FromType(Type type) => new Class(type);
 
 		public Reflect.Field[] GetDeclaredFields() =>
@@ -89,21 +79,18 @@ namespace Java.Lang
 	public class Throwable : System.Exception
 	{
 		public Throwable() { }
-
 		public Throwable(string message) : base(message) { }
 	}
 
 	public class Exception : Throwable
 	{
 		public Exception() { }
-
 		public Exception(string message) : base(message) { }
 	}
 
 	public class RuntimeException : Exception
 	{
 		public RuntimeException() { }
-
 		public RuntimeException(string message) : base(message) { }
 	}
 

@@ -10,9 +10,7 @@ namespace Java.Text
 	public abstract class NumberFormat : Format
 	{
 		public static NumberFormat GetInstance(Java.Util.Locale locale) => new DecimalFormat(new DecimalFormatSymbols(), 0, 3, false);
-
 		public static NumberFormat GetCurrencyInstance(Java.Util.Locale locale) => new DecimalFormat(new DecimalFormatSymbols(), 2, 2, true);
-
 		public abstract string Format(double number);
 	}
 
@@ -65,11 +63,8 @@ namespace Java.Text
 	public class DecimalFormatSymbols : Java.Lang.Object
 	{
 		public string CurrencySymbol { get; set; } = "₽";
-
 		public char DecimalSeparator { get; set; } = ',';
-
 		internal char GroupingSeparator { get; set; } = '\u00A0';
-
 		public Java.Lang.Object Clone() => (DecimalFormatSymbols)this.MemberwiseClone();
 	}
 
@@ -90,7 +85,6 @@ namespace Java.Text
 
 		/// <summary>Шаблон Java; используемые буквы (y M d H m s ') совпадают с .NET</summary>
 		public SimpleDateFormat(string pattern) { this._Pattern = pattern; }
-
 		public override string Format(Java.Util.Date date) => date.Value.ToString(this._Pattern, CultureInfo.GetCultureInfo("ru-RU"));
 	}
 }

@@ -14,7 +14,6 @@ namespace Java.Util
 		}
 
 		public string Language { get; }
-
 		public string Country { get; }
 
 		public static Locale Default
@@ -33,7 +32,6 @@ namespace Java.Util
 
 		/// <summary>Устаревший конструктор Java: год от 1900, месяц с нуля</summary>
 		public Date(int year, int month, int day) { this.Value = new DateTime(year + 1900, 1, 1).AddMonths(month).AddDays(day - 1); }
-
 		internal DateTime Value { get; }
 	}
 }

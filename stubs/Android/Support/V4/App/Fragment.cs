@@ -25,17 +25,11 @@ namespace Android.Support.V4.App
 		internal bool Resumed;
 		internal bool MenuVisible = true;
 		internal bool MenuCreated;
-
 		public Fragment() { }
-
 		public FragmentActivity Activity => this.Manager?.Activity;
-
 		public Context Context => this.Activity;
-
 		public Resources Resources => this.Activity.Resources;
-
 		public View View { get; private set; }
-
 		public FragmentManager ChildFragmentManager => this._ChildFragmentManager ??= new FragmentManager(this.Manager.Activity, this);
 
 		public bool HasOptionsMenu
@@ -143,11 +137,8 @@ namespace Android.Support.V4.App
 		}
 
 		internal FragmentActivity Activity { get; }
-
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-
 		public Fragment FindFragmentById(int id) => this._Added.LastOrDefault(f => f.ContainerId == id || f.View?.Id == id);
-
 		public Fragment FindFragmentByTag(string tag) => this._Added.LastOrDefault(f => f.Tag == tag);
 
 		internal void Enqueue(FragmentTransaction transaction)
@@ -235,26 +226,11 @@ namespace Android.Support.V4.App
 	{
 		readonly FragmentManager _Manager;
 		internal readonly List<(bool Add, Fragment Fragment)> Ops = new List<(bool, Fragment)>();
-
 		internal FragmentTransaction(FragmentManager manager) { this._Manager = manager; }
-
 		internal int EnterAnimation { get; private set; }
-
 		internal int ExitAnimation { get; private set; }
-
-		public FragmentTransaction SetCustomAnimations(int enter, int exit)
-		{
-			this.EnterAnimation = enter;
-			this.ExitAnimation = exit;
-			return this;
-		}
-
-		public FragmentTransaction Add(int containerViewId, Fragment fragment)
-		{
-			fragment.ContainerId = containerViewId;
-			this.Ops.Add((true, fragment));
-			return this;
-		}
+		public FragmentTransaction SetCustomAnimations(int enter, int exit) { this.EnterAnimation = enter; this.ExitAnimation = exit; return this; }
+		public FragmentTransaction Add(int containerViewId, Fragment fragment) { fragment.ContainerId = containerViewId; this.Ops.Add((true, fragment)); return this; }
 
 		/// <summary>Страница ViewPager: контейнер известен объектом (он ещё не в дереве окна)</summary>
 		internal FragmentTransaction Add(ViewGroup container, Fragment fragment, string tag)
@@ -264,11 +240,7 @@ namespace Android.Support.V4.App
 			return this.Add(container.Id, fragment);
 		}
 
-		public FragmentTransaction Remove(Fragment fragment)
-		{
-			this.Ops.Add((false, fragment));
-			return this;
-		}
+		public FragmentTransaction Remove(Fragment fragment) { this.Ops.Add((false, fragment)); return this; }
 
 		/// <summary>Выполнится следующим сообщением цикла (или раньше - в OnStart activity); не в back stack: -1</summary>
 		public int Commit()
@@ -283,9 +255,7 @@ namespace Android.Support.V4.App
 	public class FragmentActivity : Android.App.Activity
 	{
 		FragmentManager _FragmentManager;
-
 		public FragmentManager SupportFragmentManager => this._FragmentManager ??= new FragmentManager(this, null);
-
 		protected virtual void OnResumeFragments() => this.SupportFragmentManager.DispatchResume();
 
 		protected override void OnStart()
@@ -313,9 +283,7 @@ namespace Android.Support.V4.App
 		}
 
 		internal override void PostResume() => this.OnResumeFragments();
-
 		internal override bool CreateFragmentsMenu(IMenu menu) => this.SupportFragmentManager.DispatchCreateOptionsMenu(menu, this.MenuInflater);
-
 		internal override bool FragmentsItemSelected(IMenuItem item) => this.SupportFragmentManager.DispatchOptionsItemSelected(item);
 	}
 
@@ -325,9 +293,7 @@ namespace Android.Support.V4.App
 		readonly FragmentManager _Manager;
 		FragmentTransaction _Transaction;
 		Fragment _Primary;
-
 		protected FragmentPagerAdapter(FragmentManager fm) { this._Manager = fm; }
-
 		public abstract Fragment GetItem(int position);
 
 		public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
@@ -373,7 +339,6 @@ namespace Android.Support.V4.App
 		public class Builder : Java.Lang.Object
 		{
 			readonly Android.App.Notification _Notification;
-
 			public Builder(Context context) : this(context, null) { }
 
 			public Builder(Context context, string channelId)
@@ -381,42 +346,12 @@ namespace Android.Support.V4.App
 				this._Notification = new Android.App.Notification { ChannelId = channelId };
 			}
 
-			public Builder SetSmallIcon(int icon)
-			{
-				this._Notification.SmallIcon = icon;
-				return this;
-			}
-
-			public Builder SetContentTitle(string title)
-			{
-				this._Notification.Title = title;
-				return this;
-			}
-
-			public Builder SetContentText(string text)
-			{
-				this._Notification.Text = text;
-				return this;
-			}
-
-			public Builder SetAutoCancel(bool autoCancel)
-			{
-				this._Notification.AutoCancel = autoCancel;
-				return this;
-			}
-
-			public Builder SetColor(int argb)
-			{
-				this._Notification.Color = argb;
-				return this;
-			}
-
-			public Builder SetContentIntent(Android.App.PendingIntent intent)
-			{
-				this._Notification.ContentIntent = intent;
-				return this;
-			}
-
+			public Builder SetSmallIcon(int icon) { this._Notification.SmallIcon = icon; return this; }
+			public Builder SetContentTitle(string title) { this._Notification.Title = title; return this; }
+			public Builder SetContentText(string text) { this._Notification.Text = text; return this; }
+			public Builder SetAutoCancel(bool autoCancel) { this._Notification.AutoCancel = autoCancel; return this; }
+			public Builder SetColor(int argb) { this._Notification.Color = argb; return this; }
+			public Builder SetContentIntent(Android.App.PendingIntent intent) { this._Notification.ContentIntent = intent; return this; }
 			public Android.App.Notification Build() => this._Notification;
 		}
 	}

@@ -14,7 +14,6 @@ namespace Android.Support.V7.App
 	public class AppCompatActivity : FragmentActivity
 	{
 		public ActionBar SupportActionBar { get; private set; }
-
 		internal ActionBarDrawerToggle DrawerToggle;
 
 		/// <summary>Toolbar становится панелью; заголовок - Label activity</summary>
@@ -51,16 +50,13 @@ namespace Android.Support.V7.App
 	public abstract class ActionBar : Java.Lang.Object
 	{
 		public abstract string Title { get; set; }
-
 		public abstract void SetDisplayHomeAsUpEnabled(bool showHomeAsUp);
 	}
 
 	sealed class ToolbarActionBar : ActionBar
 	{
 		readonly Toolbar _Toolbar;
-
 		public ToolbarActionBar(Toolbar toolbar) { this._Toolbar = toolbar; }
-
 		public bool HomeAsUp { get; private set; }
 
 		public override string Title
@@ -101,11 +97,8 @@ namespace Android.Support.V7.App
 		}
 
 		public void OnDrawerOpened(View drawerView) => this._Open = true;
-
 		public void OnDrawerClosed(View drawerView) => this._Open = false;
-
 		public void OnDrawerSlide(View drawerView, float slideOffset) { }
-
 		public void OnDrawerStateChanged(int newState) { }
 	}
 
@@ -116,25 +109,11 @@ namespace Android.Support.V7.App
 		public class Builder : Java.Lang.Object
 		{
 			readonly AlertDialog _Dialog;
-
 			public Builder(Context context, int themeResId) { this._Dialog = new AlertDialog(context, themeResId); }
-
 			public Builder SetTitle(int titleId) => this.SetTitle(this._Dialog.Context.GetString(titleId));
-
-			public Builder SetTitle(string title)
-			{
-				this._Dialog.SetTitle(title);
-				return this;
-			}
-
-			public Builder SetView(View view)
-			{
-				this._Dialog.ContentView = view;
-				return this;
-			}
-
+			public Builder SetTitle(string title) { this._Dialog.SetTitle(title); return this; }
+			public Builder SetView(View view) { this._Dialog.ContentView = view; return this; }
 			public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => this.SetButton(Android.App.DialogButtonType.Positive, textId, handler);
-
 			public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => this.SetButton(Android.App.DialogButtonType.Negative, textId, handler);
 
 			Builder SetButton(Android.App.DialogButtonType which, int textId, EventHandler<DialogClickEventArgs> handler)
