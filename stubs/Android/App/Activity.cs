@@ -100,6 +100,9 @@ namespace Android.App
 
 		public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, intent, requestCode);
 		public void StartActivityForResult(Type activityType, int requestCode) => this.StartActivityForResult(new Intent(this, activityType), requestCode);
+		/// <summary>Прогресс в заголовке окна (устаревший API): только значение</summary>
+		public void SetProgress(int progress) => this.Progress = progress;
+		internal int Progress { get; private set; }
 		public void RequestPermissions(string[] permissions, int requestCode) => Host.RequestPermissions(this, permissions, requestCode);
 
 		/// <summary>Меню пересоздаётся следующим сообщением цикла</summary>
