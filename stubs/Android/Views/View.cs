@@ -283,14 +283,25 @@ namespace Android.Views
 			return true;
 		}
 
-		/// <summary>Position of the top-left corner in the window (translations included).</summary>
+		public int ScrollX { get; private set; }
+		public int ScrollY { get; private set; }
+
+		/// <summary>Scrolls the content (a ScrollView keeps it within its child).</summary>
+		public virtual void ScrollTo(int x, int y)
+		{
+			this.ScrollX = x;
+			this.ScrollY = y;
+			Invalidate();
+		}
+
+		/// <summary>Position of the top-left corner in the window (translations and scrolling included).</summary>
 		public void GetLocationInWindow(int[] location)
 		{
 			float x = 0, y = 0;
 			for (var v = this; v != null; v = v.Parent as View)
 			{
-				x += v.Left + v.translationX;
-				y += v.Top + v.translationY;
+				x += v.Left + v.translationX - ((v.Parent as View)?.ScrollX ?? 0);
+				y += v.Top + v.translationY - ((v.Parent as View)?.ScrollY ?? 0);
 			}
 			location[0] = (int)x;
 			location[1] = (int)y;

@@ -297,7 +297,7 @@ namespace Android.Views
 					for (int i = this.children.Count - 1; i >= 0; i--)
 					{
 						var c = this.children[i];
-						float x = e.GetX() - c.Left - c.TranslationX, y = e.GetY() - c.Top - c.TranslationY;
+						float x = e.GetX() + this.ScrollX - c.Left - c.TranslationX, y = e.GetY() + this.ScrollY - c.Top - c.TranslationY;
 						if (c.Visibility == ViewStates.Visible && x >= 0 && y >= 0 && x < c.Width && y < c.Height && c.DispatchTouchEvent(e.Offset(x, y)))
 						{
 							this.touchTarget = c;
@@ -318,7 +318,7 @@ namespace Android.Views
 				this.touchTarget = null;
 				return true;
 			}
-			return target.DispatchTouchEvent(e.Offset(e.GetX() - target.Left - target.TranslationX, e.GetY() - target.Top - target.TranslationY));
+			return target.DispatchTouchEvent(e.Offset(e.GetX() + this.ScrollX - target.Left - target.TranslationX, e.GetY() + this.ScrollY - target.Top - target.TranslationY));
 		}
 	}
 }

@@ -203,6 +203,7 @@ namespace Android.Widget
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 		public int Count => this.adapter?.Count ?? 0;
 		public Java.Lang.Object GetItemAtPosition(int position) => position >= 0 && position < this.Count ? this.adapter.GetItem(position) : null;
+		public long GetItemIdAtPosition(int position) => position >= 0 && position < this.Count ? this.adapter.GetItemId(position) : long.MinValue;
 		public int SelectedItemPosition { get; internal set; } = -1;
 		public Java.Lang.Object SelectedItem => GetItemAtPosition(this.SelectedItemPosition);
 

@@ -126,14 +126,23 @@ namespace Android.Widget
 		public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
-	/// <summary>Holds one child as tall as it wants to be (nothing is cut off: the whole content is laid out).</summary>
+	/// <summary>Holds one child laid out whole, however tall; ScrollTo moves it (touches and window positions follow).</summary>
 	public class ScrollView : FrameLayout
 	{
 		public ScrollView(Context context) : base(context) { }
 		public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
+		/// <summary>Its child is measured without a height limit (laid out whole); the view itself keeps its parent's height.</summary>
 		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
-			=> base.OnMeasure(widthMeasureSpec, MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
+		{
+			var child = GetChildAt(0);
+			child?.Measure(GetChildMeasureSpec(widthMeasureSpec, this.PaddingLeft + this.PaddingRight, child.lp.Width), MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
+			int h = (child?.MeasuredHeight ?? 0) + this.PaddingTop + this.PaddingBottom;
+			SetMeasuredDimension(ResolveSize(Math.Max(child?.MeasuredWidth ?? 0, this.MinimumWidth), widthMeasureSpec), ResolveSize(h, heightMeasureSpec));
+		}
+
+		public override void ScrollTo(int x, int y)
+			=> base.ScrollTo(0, Math.Max(0, Math.Min(y, (GetChildAt(0)?.Height ?? 0) + this.PaddingTop + this.PaddingBottom - this.Height)));
 	}
 
 	public class ImageView : View

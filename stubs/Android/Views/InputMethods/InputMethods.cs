@@ -39,5 +39,5 @@ namespace Android.Views.InputMethods
 	[Flags]
 	public enum ImeFlags { NoExtractUi = 0x10000000, NoEnterAction = 0x40000000 }
 
-	public enum ImeAction { ImeNull = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
+	public enum ImeAction { ImeNull = 0, Unspecified = 0, ImeMaskAction = 255, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
 }

@@ -30,7 +30,14 @@ namespace Android.Support.V7.Widget
 				this.Title = ResourceTable.ResolveString(t);
 		}
 
-		public string Title { get => this.title.Text; set => this.title.Text = value; }
+		string titleText;
+
+		/// <summary>The title (null until set, as in Android).</summary>
+		public string Title
+		{
+			get => this.titleText;
+			set => this.title.Text = this.titleText = value;
+		}
 
 		public int ContentInsetLeft => (int)(16 * WindowManager.Density);
 		public class NavigationClickEventArgs : EventArgs { }
