@@ -168,6 +168,8 @@ namespace Android.Views
 
 		public int MinimumWidth { get; private set; }
 		public int MinimumHeight { get; private set; }
+		public void SetMinimumWidth(int minWidth) => this.MinimumWidth = minWidth;
+		public void SetMinimumHeight(int minHeight) => this.MinimumHeight = minHeight;
 		public int Left { get; private set; }
 		public int Top { get; private set; }
 		public int Right { get; private set; }

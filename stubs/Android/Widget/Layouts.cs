@@ -362,11 +362,9 @@ namespace Android.Widget
 
 	public enum ToastLength { Short = 0, Long = 1 }
 
-	/// <summary>A toast: shown in Host.Toasts until cancelled.</summary>
+	/// <summary>A toast: Show records it in Host.Toasts (everything shown, in order); Cancel hides it.</summary>
 	public class Toast : Java.Lang.Object
 	{
-		bool shown;
-
 		Toast(string text, ToastLength duration)
 		{
 			this.Text = text;
@@ -375,23 +373,16 @@ namespace Android.Widget
 
 		public string Text { get; }
 		public ToastLength Duration { get; }
+		public bool IsShown { get; private set; }
 		public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
 		public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.Resources.GetString(resId), duration);
 
 		public void Show()
 		{
-			this.shown = true;
+			this.IsShown = true;
 			Host.Toasts.Add(this.Text);
 		}
 
-		public void Cancel()
-		{
-			if (!this.shown)
-				return;
-			this.shown = false;
-			int i = Host.Toasts.LastIndexOf(this.Text);
-			if (i >= 0)
-				Host.Toasts.RemoveAt(i);
-		}
+		public void Cancel() => this.IsShown = false;
 	}
 }

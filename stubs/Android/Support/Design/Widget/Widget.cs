@@ -84,10 +84,17 @@ namespace Android.Support.Design.Widget
 		}
 	}
 
+	/// <summary>A round 56dp button.</summary>
 	public class FloatingActionButton : ImageButton
 	{
-		public FloatingActionButton(Context context) : base(context) { }
-		public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public FloatingActionButton(Context context) : this(context, null) { }
+
+		public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs)
+		{
+			SetMinimumWidth((int)(56 * WindowManager.Density));
+			SetMinimumHeight((int)(56 * WindowManager.Density));
+		}
+
 		public void Show() => this.Visibility = ViewStates.Visible;
 		public void Hide() => this.Visibility = ViewStates.Gone;
 	}
