@@ -15,7 +15,6 @@ namespace Android.App
 	{
 		Positive = -1,
 		Negative = -2,
-		Neutral = -3,
 	}
 
 	public class Dialog : Java.Lang.Object, IDialogInterface

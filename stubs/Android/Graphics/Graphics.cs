@@ -32,8 +32,6 @@ namespace Android.Graphics
 	public enum PaintFlags
 	{
 		AntiAlias = 1,
-		FilterBitmap = 2,
-		Dither = 4,
 		UnderlineText = 8,
 	}
 
@@ -105,7 +103,7 @@ namespace Android.Graphics
 		public Typeface SetTypeface(Typeface typeface) => this.Typeface = typeface;
 
 		/// <summary>Ширина строки: средняя ширина знака 0.55 кегля</summary>
-		public float MeasureText(string text) => text.Length * this.TextSize * 0.55f;
+		internal float MeasureText(string text) => text.Length * this.TextSize * 0.55f;
 
 		/// <summary>Границы текста от базовой линии: прописные и цифры ~0.72 кегля вверх, 0.2 вниз</summary>
 		public void GetTextBounds(string text, int start, int end, Rect bounds)

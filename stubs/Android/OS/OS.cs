@@ -40,7 +40,6 @@ namespace Android.OS
 		public Bundle(Bundle b) { this._Map = new Dictionary<string, object>(b._Map); }
 		internal void Put(string key, object value) => this._Map[key] = value;
 		internal T Get<T>(string key, T defaultValue) => this._Map.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
-		public void PutString(string key, string value) => this.Put(key, value);
 		public void PutInt(string key, int value) => this.Put(key, value);
 		public void PutBoolean(string key, bool value) => this.Put(key, value);
 		public void PutLong(string key, long value) => this.Put(key, value);

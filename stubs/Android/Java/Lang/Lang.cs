@@ -9,7 +9,7 @@ namespace Java.Lang
 	{
 		public Object() { }
 		protected Object(IntPtr handle, JniHandleOwnership transfer) { }
-		public bool IsDisposed { get; private set; }
+		internal bool IsDisposed { get; private set; }
 		public Class Class => Class.FromType(this.GetType());
 
 		public void Dispose()
