@@ -11,7 +11,7 @@
 //   PerformMenuItem(int id)       options menu item (activity, then its fragments); Android.Resource.Id.Home = the
 //                                 toolbar's up/drawer button. False if there is no such item.
 //   Dialogs, CurrentDialog        shown dialogs (topmost last); tap their buttons through Dialog.Window.DecorView
-//   Toasts, Snackbars             shown toasts (a cancelled one leaves the list) and snackbars, in order
+//   Toasts, Snackbars             every toast text and snackbar shown, in order
 //   OutsideIntents                intents for other apps (browser, dialer, gallery, camera), in order
 //   SetOutsideResult(Result, Intent)  answer the outside activity started for a result (camera, gallery);
 //                                 until then the caller is stopped; Back() answers Canceled
