@@ -9,7 +9,8 @@
 //   CurrentActivity, Activities (back stack, bottom first); OptionsMenu (the current activity's options menu)
 //   Back()                        dialog (if cancelable) first, then a pending outside activity, then OnBackPressed
 //   PerformMenuItem(int id)       options menu item (activity, then its fragments); Android.Resource.Id.Home = the
-//                                 toolbar's up/drawer button. False if there is no such item.
+//                                 toolbar's up/drawer button. False if there is no such item (or no up button);
+//                                 true once dispatched, whatever the handlers return.
 //   Dialogs, CurrentDialog        shown dialogs (topmost last); tap their buttons through Dialog.Window.DecorView
 //   Toasts, Snackbars             every toast text and snackbar shown, in order
 //   OutsideIntents                intents for other apps (browser, dialer, gallery, camera), in order
@@ -269,7 +270,10 @@ namespace AndroidStandIn
 			if (id == Android.Resource.Id.Home)
 				return a.PerformHome();
 			var item = a.OptionsMenu?.FindItem(id);
-			return item != null && a.PerformOptionsItemSelected(item);
+			if (item == null)
+				return false;
+			a.PerformOptionsItemSelected(item);
+			return true;
 		});
 
 		/// <summary>Положить картинку в галерею телефона: её content:// Uri (ответ галереи на ACTION_PICK)</summary>

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -150,6 +151,8 @@ namespace AndroidStandIn
 		void Run()
 		{
 			SynchronizationContext.SetSynchronizationContext(new LoopContext(this));
+			// язык телефона
+			CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("ru-RU");
 			while (true)
 			{
 				Action a;

@@ -42,8 +42,10 @@ namespace Android.Support.V7.App
 				this.DrawerToggle.Toggle();
 				return true;
 			}
-			return (this.SupportActionBar as ToolbarActionBar)?.HomeAsUp == true &&
-				this.PerformOptionsItemSelected(new AndroidStandIn.MenuItem(null, Android.Resource.Id.Home, ""));
+			if ((this.SupportActionBar as ToolbarActionBar)?.HomeAsUp != true)
+				return false;
+			this.PerformOptionsItemSelected(new AndroidStandIn.MenuItem(null, Android.Resource.Id.Home, ""));
+			return true;
 		}
 	}
 
