@@ -250,6 +250,9 @@ namespace Android.Views
 
 		protected virtual void OnDraw(Canvas canvas) { }
 
+		/// <summary>Renders this view (its OnDraw) into a canvas.</summary>
+		public void Draw(Canvas canvas) => OnDraw(canvas);
+
 		internal virtual void DispatchDraw(Canvas canvas)
 		{
 			if (this.visibility != ViewStates.Visible || !this.dirty)
