@@ -48,7 +48,6 @@ namespace Android.Views
 
 		public int ChildCount => this.children.Count;
 		public View GetChildAt(int index) => index >= 0 && index < this.children.Count ? this.children[index] : null;
-		public int IndexOfChild(View child) => this.children.IndexOf(child);
 		public void AddView(View child) => AddView(child, -1);
 		public void AddView(View child, int index) => AddView(child, index, child.lp ?? GenerateDefaultLayoutParams());
 		public void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);

@@ -253,30 +253,25 @@ namespace Android.Views
 		}
 	}
 
+	/// <summary>A one-finger touch at (x, y), relative to the view it is handed to.</summary>
 	public class MotionEvent : Java.Lang.Object
 	{
 		readonly float x, y;
 
-		MotionEvent(MotionEventActions action, float x, float y, long downTime, long eventTime)
+		MotionEvent(MotionEventActions action, float x, float y)
 		{
 			this.Action = action;
 			this.x = x;
 			this.y = y;
-			this.DownTime = downTime;
-			this.EventTime = eventTime;
 		}
 
-		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
-			=> new MotionEvent(action, x, y, downTime, eventTime);
-
+		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
 		public MotionEventActions Action { get; }
-		public long DownTime { get; }
-		public long EventTime { get; }
 		public float GetX() => this.x;
 		public float GetY() => this.y;
 		public float GetAxisValue(Axis axis) => axis == Axis.X ? this.x : axis == Axis.Y ? this.y : 0;
-		internal MotionEvent Offset(float newX, float newY) => new MotionEvent(this.Action, newX, newY, this.DownTime, this.EventTime);
-		internal MotionEvent With(MotionEventActions action) => new MotionEvent(action, this.x, this.y, this.DownTime, this.EventTime);
+		internal MotionEvent Offset(float newX, float newY) => new MotionEvent(this.Action, newX, newY);
+		internal MotionEvent With(MotionEventActions action) => new MotionEvent(action, this.x, this.y);
 	}
 
 	public class KeyEvent : Java.Lang.Object

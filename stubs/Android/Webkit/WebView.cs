@@ -21,8 +21,6 @@ namespace Android.Webkit
 		public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public WebSettings Settings { get; } = new WebSettings();
 		public string Url { get; private set; }
-		public string Title { get; private set; }
-		public int Progress { get; private set; }
 
 		/// <summary>The loaded page as text (what the user reads).</summary>
 		public string PageText { get; private set; }
@@ -44,7 +42,6 @@ namespace Android.Webkit
 		{
 			int run = ++this.generation;
 			this.Url = url;
-			this.Progress = 0;
 			this.client?.OnPageStarted(this, url, null);
 			try
 			{
@@ -61,8 +58,6 @@ namespace Android.Webkit
 					var html = await resp.Content.ReadAsStringAsync();
 					if (run != this.generation)
 						return;
-					var title = Regex.Match(html, "<title>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-					this.Title = title.Success ? title.Groups[1].Value : url;
 					this.Links = Regex.Matches(html, "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase)
 						.Select(m => (Text.Html.FromHtml(m.Groups[2].Value).ToString(), new Uri(new Uri(url), System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToString())).ToList();
 					this.PageText = Text.Html.FromHtml(Regex.Replace(html, "<(head|script|style)[^>]*>.*?</\\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase)).ToString();
@@ -76,7 +71,6 @@ namespace Android.Webkit
 				this.Links = new (string, string)[0];
 				this.client?.OnReceivedError(this, ClientError.Connect, ex.Message, url);
 			}
-			this.Progress = 100;
 			this.chrome?.OnProgressChanged(this, 100);
 			this.client?.OnPageFinished(this, url);
 			Invalidate();

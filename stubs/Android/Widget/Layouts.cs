@@ -293,12 +293,10 @@ namespace Android.Widget
 		{
 			public ValueChangeEventArgs(NumberPicker picker, int oldVal, int newVal)
 			{
-				this.Picker = picker;
 				this.OldVal = oldVal;
 				this.NewVal = newVal;
 			}
 
-			public NumberPicker Picker { get; }
 			public int OldVal { get; }
 			public int NewVal { get; }
 		}

@@ -103,7 +103,6 @@ namespace Android.Support.V7.Widget
 
 			public View ItemView { get; }
 			public int AdapterPosition { get; internal set; } = -1;
-			public int LayoutPosition => this.AdapterPosition;
 			public int ItemViewType { get; internal set; }
 		}
 
@@ -119,8 +118,6 @@ namespace Android.Support.V7.Widget
 			public void NotifyItemChanged(int position) => this.view?.ScheduleBind();
 			public void NotifyItemInserted(int position) => this.view?.ScheduleBind();
 			public void NotifyItemRemoved(int position) => this.view?.ScheduleBind();
-			public void NotifyItemRangeInserted(int positionStart, int itemCount) => this.view?.ScheduleBind();
-			public void NotifyItemRangeRemoved(int positionStart, int itemCount) => this.view?.ScheduleBind();
 		}
 
 		public abstract class LayoutManager : Java.Lang.Object
