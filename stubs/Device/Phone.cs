@@ -77,9 +77,7 @@ namespace FenreLio.Device
             {
                 case "screen": return Screen();
                 case "quit": Quitted = true; return "bye";
-                case "wait":
-                    UiLoop.Main.RunUntilIdle(TimeSpan.FromSeconds(arg.Length > 0 ? double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) : 10));
-                    return Screen();
+                case "wait": return Run(() => { }, true, TimeSpan.FromSeconds(arg.Length > 0 ? double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) : 10));
                 case "tap": return Run(() => Tap(arg));
                 case "type":
                     var ta = arg.Split(new[] { ' ' }, 2);
@@ -104,7 +102,7 @@ namespace FenreLio.Device
             }
         }
 
-        string Run(Action action, bool onUi = true)
+        string Run(Action action, bool onUi = true, TimeSpan? settle = null)
         {
             string error = null;
             try
@@ -120,7 +118,7 @@ namespace FenreLio.Device
             }
             try
             {
-                UiLoop.Main.RunUntilIdle(Settle);
+                UiLoop.Main.RunUntilIdle(settle ?? Settle);
             }
             catch (Exception ex)
             {
