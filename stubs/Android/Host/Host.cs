@@ -6,6 +6,7 @@
 //   Start(Type applicationType, string resourcesDir)  load resources, create the [Application] through its
 //       (IntPtr, JniHandleOwnership) ctor (Application.Context is set before it runs), OnCreate, start the
 //       MainLauncher activity, then UiLoop.Main.RunUntilIdle. Package/version come from ../Properties/AndroidManifest.xml.
+//   Launch()                      the launcher icon: starts the MainLauncher activity again (after the app was left)
 //   CurrentActivity, Activities (back stack, bottom first); OptionsMenu (the current activity's options menu)
 //   Back()                        dialog (if cancelable) first, then a pending outside activity, then OnBackPressed
 //   PerformMenuItem(int id)       options menu item (activity, then its fragments); Android.Resource.Id.Home = the
@@ -97,9 +98,17 @@ namespace AndroidStandIn
 					ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
 				}
 				app.OnCreate();
+			});
+			Launch();
+		}
 
+		/// <summary>The launcher icon: starts the MainLauncher activity of the running app</summary>
+		public static void Launch()
+		{
+			UiLoop.Main.Invoke(() =>
+			{
 				var main = _App.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-				StartActivity(app, new Intent(app, main), -1);
+				StartActivity(Application.Context, new Intent(Application.Context, main), -1);
 			});
 			UiLoop.Main.RunUntilIdle(TimeSpan.FromSeconds(30));
 		}
