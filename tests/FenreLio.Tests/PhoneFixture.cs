@@ -1,19 +1,36 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using AndroidStandIn;
 using FenreLio.Device;
 using Xunit;
 
 namespace FenreLio.Tests
 {
-    /// <summary>One phone for the whole test run: the app's statics (Ioc, AppLk) live once per process.</summary>
+    /// <summary>One phone for the whole test run (the app's statics, Ioc and AppLk, live once per process),
+    /// talking to the server replacement started on a free local port.</summary>
     public class PhoneFixture : IDisposable
     {
+        readonly Process _Server;
         public Phone Phone { get; } = new Phone();
         public string FirstScreen { get; }
 
         public PhoneFixture()
         {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var bin = new DirectoryInfo(AppContext.BaseDirectory);   // tests/FenreLio.Tests/bin/CONFIG/net10.0
+            var server = Path.Combine(bin.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "Server.dll");
+            _Server = Process.Start(new ProcessStartInfo("dotnet", "\"" + server + "\" --urls http://127.0.0.1:" + port) { RedirectStandardOutput = true });
+            _Server.BeginOutputReadLine();
+            for (int i = 0; i < 100 && !Listens(port); i++)
+                System.Threading.Thread.Sleep(100);
+            Environment.SetEnvironmentVariable("FENRELIO_SERVER_URL", "http://127.0.0.1:" + port + "/");
             FirstScreen = Phone.Start(Path.Combine(Path.GetTempPath(), "fenrelio-tests-" + Guid.NewGuid().ToString("N")), true);
         }
 
@@ -27,8 +44,15 @@ namespace FenreLio.Tests
             Assert.IsType<FenreLio.Droid.GroStartActivity>(Host.CurrentActivity);
         }
 
+        static bool Listens(int port)
+        {
+            try { using (new TcpClient("127.0.0.1", port)) return true; }
+            catch (SocketException) { return false; }
+        }
+
         public void Dispose()
         {
+            _Server.Kill();
             try { Directory.Delete(Phone.Home, true); } catch (IOException) { }
         }
     }
