@@ -39,6 +39,7 @@ namespace FenreLio.Droid
 			listNews.ItemClick += ListNews_ItemClick;
 
 			adapter = new FieldInfoAdapter(Activity, Resource.Layout.fieldInfoTag);
+			FillAdapter(false);
 
 			return view;
 		}
