@@ -276,10 +276,12 @@ namespace FenreLio.Device
                 yield return Host.CurrentActivity.Window.DecorView;
         }
 
-        /// <summary>Visible and on the screen (a closed drawer or another pager page lies beside the window).</summary>
+        /// <summary>Visible and on the screen (a closed drawer or another pager page lies beside the window, a bar moved below its parent's bottom).</summary>
         static bool Shown(View v)
         {
             if (v.Visibility != ViewStates.Visible)
+                return false;
+            if (v.TranslationY > 0 && v.Parent is View parent && v.Top + v.TranslationY >= parent.Height)
                 return false;
             if (v.Width <= 0)
                 return true;
