@@ -937,7 +937,7 @@ namespace FenreLio {
 			OnAccountInfoRefresh = null;
 			OnAccountInfoRefreshError = null;
 			OnAccountOneCInfoRefresh = null;
-			OnAccountInfoRefreshError = null;
+			OnAccountInfoOneCRefreshError = null;
 			OnCalcStateRefresh = null;
 			OnCalcStateRefreshError = null;
 			OnEmailChange = null;

@@ -26,7 +26,9 @@ namespace FenreLio.RequestAdapter
 
 		protected override string Fill(Newtonsoft.Json.Linq.JObject root, CancellationToken cancellationToken)
 		{
-			base.Fill (root, cancellationToken);
+			string error = base.Fill (root, cancellationToken);
+			if (error != null)
+				return error;
 			FeedbackId = root ["FeedbackId"].ToObjectOrDefault<int> ();
 			return null;
 		}
