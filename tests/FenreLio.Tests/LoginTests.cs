@@ -26,8 +26,8 @@ namespace FenreLio.Tests
             Assert.Contains("Неверный номер лицевого счёта или пароль", s);
             Assert.IsType<FenreLio.Droid.LoginActivity>(Host.CurrentActivity);
 
-            _F.Phone.Do("type etPassword 123456");
-            s = _F.Phone.Do("ime etPassword");
+            _F.Phone.Do("back");
+            s = _F.LogIn("123456789", "123456");
             Assert.StartsWith("== MainActivity", s);
             Assert.True(AppLk.AccountManager.CurrentAccount.IsLogin);
 

@@ -42,6 +42,21 @@ namespace FenreLio.Tests
             if (Host.CurrentActivity == null)
                 Host.Launch();
             Assert.IsType<FenreLio.Droid.GroStartActivity>(Host.CurrentActivity);
+            if (AppLk.AccountManager.CurrentAccount != null)
+            {
+                Phone.Do("tap buttonPersonalArea");
+                Phone.Do("menu nav_main_exit");
+                Phone.Do("tap Да");
+            }
+        }
+
+        /// <summary>From the start screen into the personal area.</summary>
+        public string LogIn(string number, string password)
+        {
+            Phone.Do("tap buttonPersonalArea");
+            Phone.Do("type etLogin " + number);
+            Phone.Do("type etPassword " + password);
+            return Phone.Do("ime etPassword");
         }
 
         static bool Listens(int port)

@@ -1,0 +1,46 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace FenreLio.Tests
+{
+    /// <summary>Sections of the personal area, with the data the server replacement keeps.</summary>
+    [Collection("phone")]
+    public class PersonalAreaTests
+    {
+        readonly PhoneFixture _F;
+
+        public PersonalAreaTests(PhoneFixture f)
+        {
+            _F = f;
+            _F.ToStart();
+        }
+
+        [Fact]
+        public void BalanceHistoryPagesThroughEveryMonthNewestFirst()
+        {
+            _F.LogIn("123456789", "123456");
+            _F.Phone.Do("menu nav_main_balance");
+            _F.Phone.Do("tap ИСТОРИЯ");
+            var s = _F.Phone.Do("wait 5");
+
+            var months = Regex.Matches(s, "tvMonth \"([^\"]+)\"").Select(m => m.Groups[1].Value).ToList();
+            var ru = new CultureInfo("ru-RU");
+            var first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            var expected = Enumerable.Range(0, 18).Select(i => first.AddMonths(-i).ToString("MMMM, yyyy", ru)).ToList();
+            Assert.Equal(expected, months);
+        }
+
+        [Fact]
+        public void NewsListOpensItsDetails()
+        {
+            _F.LogIn("123456789", "123456");
+            var s = _F.Phone.Do("menu nav_main_message");
+            Assert.Contains("tvMain \"Начало отопительного сезона\"", s);
+            s = _F.Phone.Do("select listNews 1");
+            Assert.StartsWith("== ActivityNewsDetails \"03.09.2018 Личный кабинет в мобильном приложении\"", s);
+        }
+    }
+}
