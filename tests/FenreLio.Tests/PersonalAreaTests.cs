@@ -34,6 +34,30 @@ namespace FenreLio.Tests
         }
 
         [Fact]
+        public void RefreshShowsServerDownThenLogsInAgainOnANewServer()
+        {
+            _F.LogIn("123456789", "123456");
+            var s = _F.Phone.Do("menu nav_main_balance");
+            var paid = Regex.Match(s, "BalanceProgressX0 draws .*").Value;
+            Assert.Contains("₽", paid);
+
+            _F.StopServer();
+            try
+            {
+                s = _F.Phone.Do("swipe swipeRefreshLayout");
+                Assert.Contains("Сервер недоступен", s);
+            }
+            finally
+            {
+                _F.StartServer();
+            }
+            // the new server knows no session of the app: 101, a new Authentificate, then the request again
+            s = _F.Phone.Do("swipe swipeRefreshLayout");
+            Assert.DoesNotContain("snackbar", s);
+            Assert.Equal(paid, Regex.Match(s, "BalanceProgressX0 draws .*").Value);
+        }
+
+        [Fact]
         public void NewsListOpensItsDetails()
         {
             _F.LogIn("123456789", "123456");

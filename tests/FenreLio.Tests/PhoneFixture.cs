@@ -14,7 +14,9 @@ namespace FenreLio.Tests
     /// talking to the server replacement started on a free local port.</summary>
     public class PhoneFixture : IDisposable
     {
-        readonly Process _Server;
+        readonly string _ServerDll;
+        readonly int _Port;
+        Process _Server;
         public Phone Phone { get; } = new Phone();
         public string FirstScreen { get; }
 
@@ -22,15 +24,12 @@ namespace FenreLio.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            _Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var bin = new DirectoryInfo(AppContext.BaseDirectory);   // tests/FenreLio.Tests/bin/CONFIG/net10.0
-            var server = Path.Combine(bin.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "Server.dll");
-            _Server = Process.Start(new ProcessStartInfo("dotnet", "\"" + server + "\" --urls http://127.0.0.1:" + port) { RedirectStandardOutput = true });
-            _Server.BeginOutputReadLine();
-            for (int i = 0; i < 100 && !Listens(port); i++)
-                System.Threading.Thread.Sleep(100);
-            Environment.SetEnvironmentVariable("FENRELIO_SERVER_URL", "http://127.0.0.1:" + port + "/");
+            _ServerDll = Path.Combine(bin.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "Server.dll");
+            StartServer();
+            Environment.SetEnvironmentVariable("FENRELIO_SERVER_URL", "http://127.0.0.1:" + _Port + "/");
             FirstScreen = Phone.Start(Path.Combine(Path.GetTempPath(), "fenrelio-tests-" + Guid.NewGuid().ToString("N")), true);
         }
 
@@ -59,6 +58,21 @@ namespace FenreLio.Tests
             return Phone.Do("ime etPassword");
         }
 
+        /// <summary>A new server process: its state is seeded anew, so the sessions it gave out before are gone.</summary>
+        public void StartServer()
+        {
+            _Server = Process.Start(new ProcessStartInfo("dotnet", "\"" + _ServerDll + "\" --urls http://127.0.0.1:" + _Port) { RedirectStandardOutput = true });
+            _Server.BeginOutputReadLine();
+            for (int i = 0; i < 100 && !Listens(_Port); i++)
+                System.Threading.Thread.Sleep(100);
+        }
+
+        public void StopServer()
+        {
+            _Server.Kill();
+            _Server.WaitForExit();
+        }
+
         static bool Listens(int port)
         {
             try { using (new TcpClient("127.0.0.1", port)) return true; }
@@ -67,7 +81,7 @@ namespace FenreLio.Tests
 
         public void Dispose()
         {
-            _Server.Kill();
+            StopServer();
             try { Directory.Delete(Phone.Home, true); } catch (IOException) { }
         }
     }
