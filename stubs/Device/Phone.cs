@@ -267,12 +267,12 @@ namespace FenreLio.Device
 
         // ---- finding views ----
 
-        /// <summary>Roots to search, topmost first: the open dialog, then the activity.</summary>
+        /// <summary>Where a finger reaches: the open dialog (modal), else the activity.</summary>
         static IEnumerable<View> Roots()
         {
             if (Host.CurrentDialog != null)
                 yield return Host.CurrentDialog.Window.DecorView;
-            if (Host.CurrentActivity != null)
+            else if (Host.CurrentActivity != null)
                 yield return Host.CurrentActivity.Window.DecorView;
         }
 
