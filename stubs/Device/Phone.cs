@@ -20,7 +20,7 @@ namespace FenreLio.Device
     public class Phone
     {
         public const string Help = "commands: screen | tap ID|TEXT | type ID TEXT | ime ID | menu ID|home | select ID N | back | swipe [ID]"
-            + " | wait [S] | boot | jobs | notify N | quit   (ID: an id name, or PARENT/ID)";
+            + " | wait [S] | boot | jobs | notify N | gallery FILE | answer N|cancel | quit   (ID: an id name, or PARENT/ID)";
 
         /// <summary>Resources folder of the app (002_FenreLioDroid/Resources); found from the exe or the current folder when null.</summary>
         public string ResourcesDir;
@@ -98,7 +98,30 @@ namespace FenreLio.Device
                 case "boot": return Run(() => Host.SendBoot());
                 case "jobs": return Run(() => Host.RunJobs());
                 case "notify": return Run(() => Host.TapNotification(int.Parse(arg)));
+                case "gallery": return Run(() => Host.AddGalleryImage(Path.GetFullPath(arg)));
+                case "answer": return Run(() => Answer(arg), false);
                 default: return "unknown command '" + verb + "'\n" + Help;
+            }
+        }
+
+        /// <summary>The gallery, camera or file picker that the app opened answers with gallery picture N (or is cancelled).</summary>
+        static void Answer(string arg)
+        {
+            if (arg == "cancel")
+            {
+                Host.SetOutsideResult(Android.App.Result.Canceled, null);
+                return;
+            }
+            var picture = Android.Net.Uri.Parse(Android.Provider.MediaStore.Images.Media.ExternalContentUri + "/" + int.Parse(arg));
+            var file = Host.GalleryFile(picture) ?? throw new Refused("no picture " + arg + " in the gallery");
+            var output = Host.OutsideIntents.LastOrDefault()?.Extras?.GetParcelable(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri;
+            if (output == null)
+                Host.SetOutsideResult(Android.App.Result.Ok, new Android.Content.Intent().SetData(picture));
+            else
+            {   // the camera writes its photo where the app asked (content://AUTHORITY/root/PATH or file://PATH)
+                var path = output.ToString();
+                File.Copy(file, path.StartsWith("file://") ? path.Substring(7) : path.Substring(path.IndexOf("/root/") + 5), true);
+                Host.SetOutsideResult(Android.App.Result.Ok, null);
             }
         }
 

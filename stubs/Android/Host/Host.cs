@@ -293,7 +293,7 @@ namespace AndroidStandIn
 			return Android.Net.Uri.Parse(uri);
 		}
 
-		internal static string GalleryFile(Android.Net.Uri uri) => _Gallery.TryGetValue(uri.ToString(), out var path) ? path : null;
+		public static string GalleryFile(Android.Net.Uri uri) => _Gallery.TryGetValue(uri.ToString(), out var path) ? path : null;
 		internal static void DialogShown(Dialog d) => _Dialogs.Add(d);
 		internal static void DialogGone(Dialog d) => _Dialogs.Remove(d);
 

@@ -49,6 +49,7 @@ namespace Android.OS
 		public bool GetBoolean(string key) => this.Get(key, false);
 		public long GetLong(string key) => this.Get(key, 0L);
 		public int[] GetIntArray(string key) => this.Get<int[]>(key, null);
+		public IParcelable GetParcelable(string key) => this.Get<IParcelable>(key, null);
 	}
 
 	public enum BuildVersionCodes
