@@ -31,6 +31,4 @@ namespace FenreLio.Droid
 	public class FragmentMetersList : Fragment { }
 
 	public class FragmentRequestAndCallback : Fragment { }
-
-	public class FragmentSettings : Fragment { }
 }

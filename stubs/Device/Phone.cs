@@ -381,7 +381,7 @@ namespace FenreLio.Device
         void Tap(string idOrText)
         {
             var bar = Host.Snackbars.LastOrDefault();
-            if (bar != null && bar.IsShown && bar.ActionText != null && ById(idOrText) == null
+            if (bar != null && bar.IsShown && Host.CurrentDialog == null && bar.ActionText != null && ById(idOrText) == null
                 && string.Equals(bar.ActionText, idOrText, StringComparison.OrdinalIgnoreCase))
             {
                 bar.PerformAction();

@@ -44,6 +44,7 @@ namespace Android.OS
 		public void PutBoolean(string key, bool value) => this.Put(key, value);
 		public void PutLong(string key, long value) => this.Put(key, value);
 		public void PutIntArray(string key, int[] value) => this.Put(key, value);
+		public void PutString(string key, string value) => this.Put(key, value);
 		public string GetString(string key) => this.Get<string>(key, null);
 		public int GetInt(string key) => this.Get(key, 0);
 		public bool GetBoolean(string key) => this.Get(key, false);
