@@ -99,38 +99,25 @@ namespace FenreLio.Droid
 			if (changePassDialog != null)
 				return;
 
-			var builder = new Android.Support.V7.App.AlertDialog.Builder(Activity, LkColors.DialogStyle);
-			builder.SetTitle(Resource.String.settings_change_password);
 			View view = Activity.LayoutInflater.Inflate(Resource.Layout.dialog_change_password, null);
 			etOldPassword = view.FindViewById<EditText>(Resource.Id.etOldPassword);
 			etOldPassword.Text = oldPassword;
 			etNewPassword = view.FindViewById<EditText>(Resource.Id.etNewPassword);
 			etNewPassword.Text = newPassword;
-			builder.SetView(view);
+			changePassDialog = ShowInputDialog(Resource.String.settings_change_password, view, ChangePassword, () => changePassDialog = null);
+		}
 
-			builder.SetPositiveButton(Resource.String.OK, (object s, DialogClickEventArgs e) =>
+		private void ChangePassword()
+		{
+			if (!AppLk.AccountManager.CheckPassword(etOldPassword.Text))
+				mainActivity.ShowOkSnackbar(Resources.GetString(Resource.String.settings_wrong_password));
+			else if (string.IsNullOrEmpty(etNewPassword.Text))
+				mainActivity.ShowOkSnackbar(Resources.GetString(Resource.String.PASSWORD_EMPTY));
+			else
 			{
-				changePassDialog = null;
-				if (!AppLk.AccountManager.CheckPassword(etOldPassword.Text))
-					mainActivity.ShowOkSnackbar(Resources.GetString(Resource.String.settings_wrong_password));
-				else if (string.IsNullOrEmpty(etNewPassword.Text))
-					mainActivity.ShowOkSnackbar(Resources.GetString(Resource.String.PASSWORD_EMPTY));
-				else
-				{
-					AppLk.AccountManager.CurrentAccount.ChangePassword(etNewPassword.Text);
-					UpdateGui();
-				}
-			});
-			builder.SetNegativeButton(Resource.String.Cancel, (object s, DialogClickEventArgs e) =>
-			{
-				changePassDialog.Cancel();
-			});
-
-			changePassDialog = builder.Show();
-			changePassDialog.CancelEvent += (object s, EventArgs e) =>
-			{
-				changePassDialog = null;
-			};
+				AppLk.AccountManager.CurrentAccount.ChangePassword(etNewPassword.Text);
+				UpdateGui();
+			}
 		}
 
 		/// <summary>Диалог смены e-mail</summary>
@@ -139,29 +126,40 @@ namespace FenreLio.Droid
 			if (changeEmailDialog != null)
 				return;
 
-			var builder = new Android.Support.V7.App.AlertDialog.Builder(Activity, LkColors.DialogStyle);
-			builder.SetTitle(Resource.String.settings_change_email);
 			View view = Activity.LayoutInflater.Inflate(Resource.Layout.dialog_change_email, null);
 			etNewEmail = view.FindViewById<EditText>(Resource.Id.etNewEmail);
 			etNewEmail.Text = newEmail;
+			changeEmailDialog = ShowInputDialog(Resource.String.settings_change_email, view, () =>
+			{
+				AppLk.AccountManager.CurrentAccount.ChangeEmail(etNewEmail.Text);
+				UpdateGui();
+			}, () => changeEmailDialog = null);
+		}
+
+		/// <summary>Диалог с полями ввода: "OK" выполняет действие, "Отмена" закрывает; closed - диалог закрыт</summary>
+		private Android.Support.V7.App.AlertDialog ShowInputDialog(int titleRes, View view, Action ok, Action closed)
+		{
+			Android.Support.V7.App.AlertDialog dialog = null;
+			var builder = new Android.Support.V7.App.AlertDialog.Builder(Activity, LkColors.DialogStyle);
+			builder.SetTitle(titleRes);
 			builder.SetView(view);
 
 			builder.SetPositiveButton(Resource.String.OK, (object s, DialogClickEventArgs e) =>
 			{
-				changeEmailDialog = null;
-				AppLk.AccountManager.CurrentAccount.ChangeEmail(etNewEmail.Text);
-				UpdateGui();
+				closed();
+				ok();
 			});
 			builder.SetNegativeButton(Resource.String.Cancel, (object s, DialogClickEventArgs e) =>
 			{
-				changeEmailDialog.Cancel();
+				dialog.Cancel();
 			});
 
-			changeEmailDialog = builder.Show();
-			changeEmailDialog.CancelEvent += (object s, EventArgs e) =>
+			dialog = builder.Show();
+			dialog.CancelEvent += (object s, EventArgs e) =>
 			{
-				changeEmailDialog = null;
+				closed();
 			};
+			return dialog;
 		}
 
 		public override void OnSaveInstanceState(Bundle outState)
