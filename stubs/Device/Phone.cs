@@ -20,7 +20,7 @@ namespace FenreLio.Device
     public class Phone
     {
         public const string Help = "commands: screen | tap ID|TEXT | type ID TEXT | ime ID | menu ID|home | select ID N | back | swipe [ID]"
-            + " | wait [S] | boot | jobs | notify N | gallery FILE | answer N|cancel | quit   (ID: an id name, or PARENT/ID)";
+            + " | wait [S] | boot | jobs | notify N | gallery FILE | answer N|cancel | recreate | quit   (ID: an id name, or PARENT/ID)";
 
         /// <summary>Resources folder of the app (002_FenreLioDroid/Resources); found from the exe or the current folder when null.</summary>
         public string ResourcesDir;
@@ -100,6 +100,7 @@ namespace FenreLio.Device
                 case "notify": return Run(() => Host.TapNotification(int.Parse(arg)));
                 case "gallery": return Run(() => Host.AddGalleryImage(Path.GetFullPath(arg)));
                 case "answer": return Run(() => Answer(arg), false);
+                case "recreate": return Run(() => Host.Recreate());
                 default: return "unknown command '" + verb + "'\n" + Help;
             }
         }

@@ -36,6 +36,8 @@ namespace Android.App
 		/// <summary>Результаты дочерних activity: отдаются в OnActivityResult перед OnResume</summary>
 		internal readonly List<Action> PendingResults = new List<Action>();
 		internal AndroidStandIn.Menu OptionsMenu;
+		/// <summary>Состояние для OnCreate/OnRestoreInstanceState нового экземпляра (Host.Recreate); OutState - сохранённое при остановке</summary>
+		internal Bundle SavedState, OutState;
 		bool _MenuPosted;
 		Window _Window;
 		public Activity() { }
@@ -137,7 +139,7 @@ namespace Android.App
 		internal void PerformCreate()
 		{
 			this.LifeState = State.Created;
-			this.OnCreate(null);
+			this.OnCreate(this.SavedState);
 		}
 
 		internal void PerformStart()
@@ -146,6 +148,9 @@ namespace Android.App
 				this.OnRestart();
 			this.LifeState = State.Started;
 			this.OnStart();
+			if (this.SavedState != null)
+				this.OnRestoreInstanceState(this.SavedState);
+			this.SavedState = null;
 		}
 
 		internal void PerformResume()
@@ -171,7 +176,7 @@ namespace Android.App
 		internal void PerformStop(bool saveState)
 		{
 			if (saveState)
-				this.OnSaveInstanceState(new Bundle());
+				this.OnSaveInstanceState(this.OutState = new Bundle());
 			this.LifeState = State.Stopped;
 			this.OnStop();
 		}

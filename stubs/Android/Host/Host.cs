@@ -193,6 +193,28 @@ namespace AndroidStandIn
 			}
 		}
 
+		/// <summary>Поворот экрана: верхняя activity сохраняет состояние, уничтожается, и новый её экземпляр создаётся с ним</summary>
+		public static void Recreate() => UiLoop.Main.Invoke(() =>
+		{
+			var old = CurrentActivity ?? throw new InvalidOperationException("No activity on the screen");
+			if (old.LifeState == Activity.State.Resumed)
+				old.PerformPause();
+			old.PerformStop(true);
+			_Dialogs.RemoveAll(d => d.Context == old);
+			old.PerformDestroy();
+			var a = (Activity)Activator.CreateInstance(old.GetType());
+			a.Intent = old.Intent;
+			a.ResultTo = old.ResultTo;
+			a.RequestCode = old.RequestCode;
+			a.SavedState = old.OutState;
+			a.PendingResults.AddRange(old.PendingResults);
+			_Activities[_Activities.IndexOf(old)] = a;
+			a.PerformCreate();
+			a.PerformStart();
+			a.PerformResume();
+			a.Window.Attach();
+		});
+
 		internal static void Finish(Activity a)
 		{
 			if (a.IsFinishing)

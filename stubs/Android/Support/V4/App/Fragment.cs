@@ -25,6 +25,8 @@ namespace Android.Support.V4.App
 		internal bool Resumed;
 		internal bool MenuVisible = true;
 		internal bool MenuCreated;
+		/// <summary>Состояние, сохранённое перед пересозданием activity (Host.Recreate)</summary>
+		internal Bundle SavedState;
 		public Fragment() { }
 		public FragmentActivity Activity => this.Manager?.Activity;
 		public Context Context => this.Activity;
@@ -57,11 +59,13 @@ namespace Android.Support.V4.App
 		/// <summary>OnCreate, OnCreateView (view - в контейнер), OnViewStateRestored</summary>
 		internal void PerformCreate()
 		{
-			this.OnCreate(null);
-			this.View = this.OnCreateView(LayoutInflater.From(this.Activity), this.Container, null);
+			var state = this.SavedState;
+			this.SavedState = null;
+			this.OnCreate(state);
+			this.View = this.OnCreateView(LayoutInflater.From(this.Activity), this.Container, state);
 			if (this.View != null)
 				this.Container?.AddView(this.View);
-			this.OnViewStateRestored(null);
+			this.OnViewStateRestored(state);
 		}
 
 		internal void PerformResume()
@@ -203,6 +207,38 @@ namespace Android.Support.V4.App
 				f.PerformSaveInstanceState(new Bundle());
 		}
 
+		/// <summary>Пересоздание activity: фрагменты запоминаются классом, контейнером, тегом и своим состоянием</summary>
+		internal void SaveState(Bundle outState)
+		{
+			var saved = new List<(Type, int, string, Bundle)>();
+			foreach (var f in this._Added.ToArray())
+			{
+				var state = new Bundle();
+				f.PerformSaveInstanceState(state);
+				saved.Add((f.GetType(), f.ContainerId, f.Tag, state));
+			}
+			outState.Put(SavedFragments, saved);
+		}
+
+		/// <summary>Новые экземпляры сохранённых фрагментов добавляются со своим состоянием</summary>
+		internal void RestoreState(Bundle savedState)
+		{
+			var saved = savedState.Get<List<(Type, int, string, Bundle)>>(SavedFragments, null);
+			if (saved == null)
+				return;
+			var t = this.BeginTransaction();
+			foreach (var (type, containerId, tag, state) in saved)
+			{
+				var f = (Fragment)Activator.CreateInstance(type);
+				f.Tag = tag;
+				f.SavedState = state;
+				t.Add(containerId, f);
+			}
+			t.Commit();
+		}
+
+		const string SavedFragments = "android:support:fragments";
+
 		internal void DispatchDestroy()
 		{
 			this._Destroyed = true;
@@ -256,6 +292,13 @@ namespace Android.Support.V4.App
 	{
 		FragmentManager _FragmentManager;
 		public FragmentManager SupportFragmentManager => this._FragmentManager ??= new FragmentManager(this, null);
+
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			if (savedInstanceState != null)
+				this.SupportFragmentManager.RestoreState(savedInstanceState);
+		}
 		protected virtual void OnResumeFragments() => this.SupportFragmentManager.DispatchResume();
 
 		protected override void OnStart()
@@ -273,7 +316,7 @@ namespace Android.Support.V4.App
 		protected override void OnSaveInstanceState(Bundle outState)
 		{
 			base.OnSaveInstanceState(outState);
-			this.SupportFragmentManager.DispatchSaveInstanceState();
+			this.SupportFragmentManager.SaveState(outState);
 		}
 
 		protected override void OnDestroy()
