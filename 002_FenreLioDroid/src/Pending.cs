@@ -6,10 +6,6 @@ namespace FenreLio.Droid
 	// Экраны, которые код уже запускает; сами экраны придут со своими задачами.
 	public class ActivityPaymentBrowser : AppCompatActivity { }
 
-	public class SuccessActivity : AppCompatActivity { }
-
-	public enum ESuccessType { Payment }
-
 	public class SelectPhotoActivity : AppCompatActivity { }
 
 	public class PasswordRecoverActivity : AppCompatActivity { }

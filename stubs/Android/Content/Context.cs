@@ -111,6 +111,8 @@ namespace Android.Content
 		public Intent PutExtra(string name, IParcelable value) => this.Put(name, value);
 		public string GetStringExtra(string name) => this._Extras?.Get<string>(name, null);
 		public bool GetBooleanExtra(string name, bool defaultValue) => this._Extras == null ? defaultValue : this._Extras.Get(name, defaultValue);
+		public int GetIntExtra(string name, int defaultValue) => this._Extras == null ? defaultValue : this._Extras.Get(name, defaultValue);
+		public float GetFloatExtra(string name, float defaultValue) => this._Extras == null ? defaultValue : this._Extras.Get(name, defaultValue);
 		public Intent SetData(Android.Net.Uri data) { this.Data = data; return this; }
 		public Intent AddFlags(ActivityFlags flags) { this.Flags |= flags; return this; }
 
