@@ -4,8 +4,6 @@ using Fragment = Android.Support.V4.App.Fragment;
 namespace FenreLio.Droid
 {
 	// Экраны, которые код уже запускает; сами экраны придут со своими задачами.
-	public class ActivityPaymentBrowser : AppCompatActivity { }
-
 	public class SelectPhotoActivity : AppCompatActivity { }
 
 	public class PasswordRecoverActivity : AppCompatActivity { }

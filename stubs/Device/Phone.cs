@@ -19,7 +19,7 @@ namespace FenreLio.Device
 {
     public class Phone
     {
-        public const string Help = "commands: screen | tap ID|TEXT | type ID TEXT | ime ID | menu ID|home | select ID N | back | swipe [ID]"
+        public const string Help = "commands: screen | tap ID|TEXT (a view, or a web page's link) | type ID TEXT | ime ID | menu ID|home | select ID N | back | swipe [ID]"
             + " | wait [S] | boot | jobs | notify N | gallery FILE | answer N|cancel | quit   (ID: an id name, or PARENT/ID)";
 
         /// <summary>Resources folder of the app (002_FenreLioDroid/Resources); found from the exe or the current folder when null.</summary>
@@ -268,7 +268,10 @@ namespace FenreLio.Device
             else if (v is NumberPicker)
                 text = "<" + ((NumberPicker)v).Value + ">";
             else if (v is WebView)
-                text = "url " + ((WebView)v).Url;
+            {   // the page's text, then its links (tap one by its text)
+                var w = (WebView)v;
+                text = "url " + w.Url + (string.IsNullOrEmpty(w.PageText) ? "" : " \"" + w.PageText.Trim() + "\"") + string.Concat(w.Links.Select(l => " [" + l.Text + "]"));
+            }
             else if (v is Android.Support.V7.Widget.Toolbar)
                 text = string.IsNullOrEmpty(((Android.Support.V7.Widget.Toolbar)v).Title) ? null : "title \"" + ((Android.Support.V7.Widget.Toolbar)v).Title + "\"";
             else if (!(v is ViewGroup) && v.GetType().Assembly == ResourceTable.App)
@@ -387,7 +390,12 @@ namespace FenreLio.Device
                 bar.PerformAction();
                 return;
             }
-            Touch(Find(idOrText));
+            var link = ById(idOrText) != null ? default : Roots().SelectMany(r => Visible(r)).OfType<WebView>()
+                .SelectMany(w => w.Links.Where(l => l.Text.Trim() == idOrText).Select(l => (View: w, l.Url))).FirstOrDefault();
+            if (link.View != null)
+                link.View.FollowLink(link.Url);
+            else
+                Touch(Find(idOrText));
         }
 
         /// <summary>A finger's tap at the view's centre: scroll it into its ScrollViews, then Down and Up on the window.</summary>

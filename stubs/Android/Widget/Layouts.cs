@@ -233,6 +233,7 @@ namespace Android.Widget
 	{
 		public ProgressBar(Context context) : base(context) { }
 		public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public int Progress { get; set; }
 
 		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
 		{
