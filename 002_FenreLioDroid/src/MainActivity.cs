@@ -76,6 +76,7 @@ namespace FenreLio.Droid
 			loadFromGallery = 5001,
 			getMiniature = 5002,
 			requestReadAccess = 5003,
+			payment = 132,
 		}
 
 		#region Toolbar
@@ -616,7 +617,7 @@ namespace FenreLio.Droid
 				case Resource.Id.nav_main_pay:
 					Intent intent = new Intent(this, typeof(ActivityPayment));
 					intent.PutExtra(BundleFields.Sum, 275.59);
-					StartActivity(intent);
+					StartActivityForResult(intent, (int)RequestCode.payment);
 					return;
 
 				case Resource.Id.nav_main_exit:
