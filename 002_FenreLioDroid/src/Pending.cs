@@ -4,12 +4,6 @@ using Fragment = Android.Support.V4.App.Fragment;
 namespace FenreLio.Droid
 {
 	// Экраны, которые код уже запускает; сами экраны придут со своими задачами.
-	public class ActivityPaymentBrowser : AppCompatActivity { }
-
-	public class SuccessActivity : AppCompatActivity { }
-
-	public enum ESuccessType { Payment }
-
 	public class SelectPhotoActivity : AppCompatActivity { }
 
 	public class PasswordRecoverActivity : AppCompatActivity { }
