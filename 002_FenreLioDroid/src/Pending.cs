@@ -30,7 +30,5 @@ namespace FenreLio.Droid
 
 	public class FragmentMetersList : Fragment { }
 
-	public class FragmentRequestAndCallback : Fragment { }
-
 	public class FragmentSettings : Fragment { }
 }

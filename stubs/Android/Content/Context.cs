@@ -69,6 +69,7 @@ namespace Android.Content
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionPick = "android.intent.action.PICK";
+		public const string ActionGetContent = "android.intent.action.GET_CONTENT";
 		Bundle _Extras;
 		public Intent(Context packageContext, Type type) { this.ComponentType = type; }
 		public Intent() { }
@@ -87,6 +88,7 @@ namespace Android.Content
 			this.Action = o.Action;
 			this.Data = o.Data;
 			this.Flags = o.Flags;
+			this.Type = o.Type;
 			this._Extras = o._Extras == null ? null : new Bundle(o._Extras);
 		}
 
@@ -95,6 +97,7 @@ namespace Android.Content
 		public string Action { get; }
 		public Android.Net.Uri Data { get; private set; }
 		public ActivityFlags Flags { get; private set; }
+		public string Type { get; private set; }
 		public Bundle Extras => this._Extras == null ? null : new Bundle(this._Extras);
 
 		Intent Put(string name, object value)
@@ -112,6 +115,7 @@ namespace Android.Content
 		public string GetStringExtra(string name) => this._Extras?.Get<string>(name, null);
 		public bool GetBooleanExtra(string name, bool defaultValue) => this._Extras == null ? defaultValue : this._Extras.Get(name, defaultValue);
 		public Intent SetData(Android.Net.Uri data) { this.Data = data; return this; }
+		public Intent SetType(string type) { this.Type = type; return this; }
 		public Intent AddFlags(ActivityFlags flags) { this.Flags |= flags; return this; }
 
 		/// <summary>Кто откроет intent: класс приложения или "чужое" приложение по действию (браузер, звонилка, галерея, камера)</summary>
