@@ -39,7 +39,7 @@ namespace FenreLio.Tests
                 Assert.Contains("textMessage \"Начисление проверено, ошибок нет: объём рассчитан по вашим показаниям.\"", s);
 
                 int rows = Regex.Matches(s, "textMessage").Count;
-                _F.Phone.Do("type newMessageText    ");
+                _F.Phone.Do("type newMessageText");
                 s = _F.Phone.Do("tap buttonSend");
                 Assert.Equal(rows, Regex.Matches(s, "textMessage").Count);
 
