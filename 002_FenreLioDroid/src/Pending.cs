@@ -23,6 +23,4 @@ namespace FenreLio.Droid
 	public class FragmentStart : Fragment { }
 
 	public class FragmentMetersList : Fragment { }
-
-	public class FragmentRequestAndCallback : Fragment { }
 }
