@@ -12,8 +12,6 @@ namespace FenreLio.Droid
 
 	public class SelectPhotoActivity : AppCompatActivity { }
 
-	public class PasswordRecoverActivity : AppCompatActivity { }
-
 	public class RegistrationActivity : AppCompatActivity
 	{
 		public static RegistrationActivity CurrentInstance { get; private set; }
