@@ -22,8 +22,6 @@ namespace FenreLio.Droid
 		public static RegistrationStatusActivity CurrentInstance { get; private set; }
 	}
 
-	public class QuickRegistrationActivity : AppCompatActivity { }
-
 	public class FragmentStart : Fragment { }
 
 	public class FragmentMetersList : Fragment { }
