@@ -255,6 +255,9 @@ namespace FenreLio.Device
             {
                 var e = (EditText)v;
                 text = "[" + e.Text + "]" + (string.IsNullOrEmpty(e.Text) && !string.IsNullOrEmpty(e.Hint) ? " hint \"" + e.Hint + "\"" : "");
+                var ac = v as AutoCompleteTextView;
+                if (ac != null && ac.IsPopupShowing)
+                    text += " drop-down: " + string.Join(" | ", Enumerable.Range(0, ac.Adapter.Count).Select(i => i + " " + ac.Adapter.GetItem(i)));
             }
             else if (v is CompoundButton)
                 text = (((CompoundButton)v).Checked ? "[x] \"" : "[ ] \"") + ((CompoundButton)v).Text + "\"";
@@ -427,6 +430,11 @@ namespace FenreLio.Device
                 Touch(((RecyclerView)v).GetChildAt(n));
             else if (v is NumberPicker)
                 ((NumberPicker)v).PickValue(n);
+            else if (Visible(v).OfType<AutoCompleteTextView>().FirstOrDefault() is AutoCompleteTextView ac)
+            {   // item N of the drop-down under the edit field
+                ac.SetListSelection(n);
+                ac.PerformCompletion();
+            }
             else
                 throw new Refused(v.GetType().Name + " is no list");
         }
