@@ -12,11 +12,6 @@ namespace FenreLio.Droid
 
 	public class SelectPhotoActivity : AppCompatActivity { }
 
-	public class RegistrationStatusActivity : AppCompatActivity
-	{
-		public static RegistrationStatusActivity CurrentInstance { get; private set; }
-	}
-
 	public class FragmentStart : Fragment { }
 
 	public class FragmentMetersList : Fragment { }
