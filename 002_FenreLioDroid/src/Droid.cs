@@ -802,7 +802,7 @@ namespace FenreLio.Droid
 				AppLk.AccountManager.Load();
 
 			string param = this.Intent.GetStringExtra("LaunchParams");
-			bool bPerformActivity = param == null;
+			bool bPerformActivity = true;
 			using (var account = new Intent(this, typeof(GroStartActivity)))
 			{
 				// goto auth
