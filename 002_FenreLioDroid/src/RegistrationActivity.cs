@@ -176,23 +176,13 @@ namespace FenreLio.Droid
         void HideProgressBar()
         {
             btSend.Enabled = true;
-            if (progressDialog != null)
-            {
-                progressDialog.Cancel();
-                progressDialog.Dispose();
-                progressDialog = null;
-            }
+            progressDialog = UiHelper.HideProgressDialog(progressDialog);
         }
 
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            if (progressDialog != null)
-            {
-                progressDialog.Dismiss();
-                progressDialog.Dispose();
-                progressDialog = null;
-            }
+            HideProgressBar();
         }
     }
 

@@ -190,12 +190,7 @@ namespace FenreLio.Droid
 
         void HideProgressBar()
         {
-            if (progressDialog != null)
-            {
-                progressDialog.Cancel();
-                progressDialog.Dispose();
-                progressDialog = null;
-            }
+            progressDialog = UiHelper.HideProgressDialog(progressDialog);
         }
 
         protected override void OnDestroy()

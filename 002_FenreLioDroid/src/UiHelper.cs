@@ -49,6 +49,15 @@ namespace FenreLio.Droid {
 			return ShowProgressDialog(context, message);
 		}
 
+		/// <summary>Закрывает окно ожидания; возвращает null для поля, где оно хранилось</summary>
+		public static ProgressDialog HideProgressDialog(ProgressDialog progress) {
+			if (progress != null) {
+				progress.Cancel();
+				progress.Dispose();
+			}
+			return null;
+		}
+
 		public static AlertDialog ShowListDialog(Context context, List<string> list, string title,
 												 Action<int> selectCb, Action cancelCb) {
 			AlertDialog dialog = null;
