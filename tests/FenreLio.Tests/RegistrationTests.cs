@@ -65,10 +65,16 @@ namespace FenreLio.Tests
         /// <summary>Logged out, the seeded server again, and no registration request in the app.</summary>
         void Restore()
         {
-            _F.ToStart();
-            UiLoop.Main.Invoke(() => AppLk.RegistrationManager.ResetState());
-            _F.StopServer();
-            _F.StartServer();
+            try
+            {
+                _F.ToStart();
+            }
+            finally
+            {
+                UiLoop.Main.Invoke(() => AppLk.RegistrationManager.ResetState());
+                _F.StopServer();
+                _F.StartServer();
+            }
         }
 
         [Fact]
