@@ -6,20 +6,6 @@ namespace FenreLio.Droid
 	// Экраны, которые код уже запускает; сами экраны придут со своими задачами.
 	public class SelectPhotoActivity : AppCompatActivity { }
 
-	public class PasswordRecoverActivity : AppCompatActivity { }
-
-	public class RegistrationActivity : AppCompatActivity
-	{
-		public static RegistrationActivity CurrentInstance { get; private set; }
-	}
-
-	public class RegistrationStatusActivity : AppCompatActivity
-	{
-		public static RegistrationStatusActivity CurrentInstance { get; private set; }
-	}
-
-	public class QuickRegistrationActivity : AppCompatActivity { }
-
 	public class FragmentStart : Fragment { }
 
 	public class FragmentMetersList : Fragment { }
