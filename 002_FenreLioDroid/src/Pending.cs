@@ -24,8 +24,6 @@ namespace FenreLio.Droid
 
 	public class FragmentStart : Fragment { }
 
-	public class FragmentMetersList : Fragment { }
-
 	public class FragmentRequestAndCallback : Fragment { }
 
 	public class FragmentSettings : Fragment { }

@@ -13,7 +13,7 @@ namespace FenreLio.Droid
 	/// <summary>
 	/// что завершилось успешно (BundleFields.IntType для SuccessActivity)
 	/// </summary>
-	public enum ESuccessType { Payment }
+	public enum ESuccessType { Payment, MeterData }
 
 	/// <summary>
 	/// Сообщение об успешно завершённом действии; кнопка возвращает BundleFields.GoMain = true (переход на главную)
@@ -37,6 +37,10 @@ namespace FenreLio.Droid
 				case ESuccessType.Payment:
 					float amount = Intent.GetFloatExtra(BundleFields.Value, 0);
 					messageView.Text = String.Format(Resources.GetString(Resource.String.success_payment), Locale.CurrencyFormat(amount));
+					break;
+				case ESuccessType.MeterData:
+					float value = Intent.GetFloatExtra(BundleFields.Value, 0);
+					messageView.Text = String.Format(Resources.GetString(Resource.String.success_meter_data), Intent.GetStringExtra(BundleFields.MeterName), Locale.Curr.NumberFormat(value) + " " + Locale.Curr.GetVolumeUnit());
 					break;
 			}
 

@@ -32,6 +32,12 @@ namespace Android.OS
 		}
 	}
 
+	/// <summary>Часы UI-цикла (AndroidStandIn.UiLoop.Main.UptimeMillis)</summary>
+	public static class SystemClock
+	{
+		public static long UptimeMillis() => AndroidStandIn.UiLoop.Main.UptimeMillis;
+	}
+
 	/// <summary>Именованные значения (extras, сохранённое состояние)</summary>
 	public sealed class Bundle : Java.Lang.Object, IParcelable
 	{
@@ -44,6 +50,9 @@ namespace Android.OS
 		public void PutBoolean(string key, bool value) => this.Put(key, value);
 		public void PutLong(string key, long value) => this.Put(key, value);
 		public void PutIntArray(string key, int[] value) => this.Put(key, value);
+		public void PutString(string key, string value) => this.Put(key, value);
+		public void PutFloatArray(string key, float[] value) => this.Put(key, value);
+		public float[] GetFloatArray(string key) => this.Get<float[]>(key, null);
 		public string GetString(string key) => this.Get<string>(key, null);
 		public int GetInt(string key) => this.Get(key, 0);
 		public bool GetBoolean(string key) => this.Get(key, false);
