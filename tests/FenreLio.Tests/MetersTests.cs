@@ -50,7 +50,7 @@ namespace FenreLio.Tests
             Assert.All(values, v => Assert.Matches("^\\d+ от " + last.ToString("dd.MM.yyyy") + "$", v));
 
             var chart = Regex.Match(s, "MeterChartView#chartView draws (.*)").Groups[1].Value;
-            var month = last.ToString("MMM", new System.Globalization.CultureInfo("ru-RU")).Substring(0, 3);
+            var month = last.ToString("MMMM", new System.Globalization.CultureInfo("ru-RU")).Substring(0, 3);
             Assert.Contains("\"" + month + "\" \"" + last.Year + "\"", chart);
             Assert.Contains("\"0 м³\"", chart);
         }
