@@ -7,7 +7,6 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Android.Support.V4.App;
 
 using AlertDialog = Android.Support.V7.App.AlertDialog;
 

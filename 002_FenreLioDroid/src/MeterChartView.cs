@@ -129,11 +129,5 @@ namespace FenreLio.Droid
             }
             return true;
         }
-
-        protected override void OnDetachedFromWindow()
-        {
-            base.OnDetachedFromWindow();
-            chart.Dispose();
-        }
     }
 }

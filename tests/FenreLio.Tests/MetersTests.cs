@@ -68,8 +68,10 @@ namespace FenreLio.Tests
                 var sent = Regex.Match(s, "successMessageView \"Показания счётчика СГМН-1 G6 переданы: (.+) м³\"").Groups[1].Value;
                 Assert.Equal((prev + 7).ToString(), Regex.Replace(sent, "\\D", ""));
 
+                s = _F.Phone.Do("tap goMainButton");
+                Assert.StartsWith("== MainActivity \"Главная\"", s);
                 var expected = (prev + 7) + " от " + DateTime.Today.ToString("dd.MM.yyyy");
-                s = WaitFor(_F.Phone.Do("back"), expected);
+                s = WaitFor(_F.Phone.Do("menu nav_main_meter"), expected);
                 Assert.Equal(expected, LastValues(s)[0]);
             }
             finally
