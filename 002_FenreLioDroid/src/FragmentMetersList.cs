@@ -195,7 +195,7 @@ namespace FenreLio.Droid
 			}
 
 			UiHelper.HideKeyboard(Activity);
-			progressDialog = UiHelper.ShowProgressDialog(Activity, Resource.String.meter_data_sending);
+			progressDialog = UiHelper.ShowProgressDialog(Activity, Resource.String.meter_data_caption);
 			AppLk.AccountManager.CurrentAccount.RegisterMeterData(dialogMeterId, sendedValue);
 		}
 
@@ -274,7 +274,7 @@ namespace FenreLio.Droid
 
 			if (AppLk.AccountManager.CurrentAccount.IsRegisterMeterDataInProgress && progressDialog == null)
 			{
-				progressDialog = UiHelper.ShowProgressDialog(Activity, Resource.String.meter_data_sending);
+				progressDialog = UiHelper.ShowProgressDialog(Activity, Resource.String.meter_data_caption);
 			}
 
 			UpdateDataIfNeed();
