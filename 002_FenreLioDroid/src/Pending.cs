@@ -7,6 +7,4 @@ namespace FenreLio.Droid
 	public class SelectPhotoActivity : AppCompatActivity { }
 
 	public class FragmentStart : Fragment { }
-
-	public class FragmentMetersList : Fragment { }
 }
