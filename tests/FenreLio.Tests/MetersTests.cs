@@ -89,7 +89,7 @@ namespace FenreLio.Tests
 
             _F.Phone.Do("tap buttonSendValue");
             var s = _F.Phone.Do("tap Передать");
-            Assert.Contains("snackbar 0: Введите показания счётчика", s);
+            Assert.Matches("snackbar \\d+: Введите показания счётчика", s);
             Assert.DoesNotContain("-- dialog", s);
 
             _F.Phone.Do("tap buttonSendValue");

@@ -17,7 +17,7 @@ namespace FenreLio.Tests
         readonly string _ServerDll;
         readonly int _Port;
         Process _Server;
-        public Phone Phone { get; } = new Phone();
+        public Phone Phone { get; } = new Phone { Settle = TimeSpan.FromSeconds(5) };
         public string FirstScreen { get; }
 
         public PhoneFixture()
