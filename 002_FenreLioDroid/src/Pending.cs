@@ -26,8 +26,6 @@ namespace FenreLio.Droid
 
 	public class QuickRegistrationActivity : AppCompatActivity { }
 
-	public class FragmentStart : Fragment { }
-
 	public class FragmentMetersList : Fragment { }
 
 	public class FragmentRequestAndCallback : Fragment { }
