@@ -90,7 +90,7 @@ namespace FenreLio.Droid
             if (requestCode == REQUEST_CODE_PAYMENT && data != null && data.GetBooleanExtra(BundleFields.GoMain, false))
             {
                 mainActivity.ClearBackStack();
-                mainActivity.LoadFragment(Resource.Id.menuHistory, false, true);
+                ((Android.Support.V4.View.ViewPager)View.Parent).CurrentItem = 1;
             }
         }
 
