@@ -162,9 +162,9 @@ namespace FenreLio.Droid
 			dialogGetPhoto = UiHelper.ShowListDialog(this, items, title, (int idx) => 
 			{
 				if (idx == 0)
-					TakePhoto();
-				else if (idx == 1)
 					TryLoadPhotoFromGallery();
+				else if (idx == 1)
+					TakePhoto();
 				else
 					SetStandartPhoto();
 

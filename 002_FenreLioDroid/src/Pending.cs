@@ -10,8 +10,6 @@ namespace FenreLio.Droid
 
 	public enum ESuccessType { Payment }
 
-	public class SelectPhotoActivity : AppCompatActivity { }
-
 	public class PasswordRecoverActivity : AppCompatActivity { }
 
 	public class RegistrationActivity : AppCompatActivity

@@ -247,7 +247,7 @@ namespace FenreLio.Device
             return row + v.GetType().Name + (id == null ? "" : "#" + id) + (text == null ? "" : " " + text) + (v.Clickable ? " *" : "");
         }
 
-        /// <summary>What the view shows: text, edit field, check state, spinner choice, page, drawn texts; null if nothing.</summary>
+        /// <summary>What the view shows: text, edit field, check state, spinner choice, picture size, page, drawn texts; null if nothing.</summary>
         static string Text(View v)
         {
             string text = null;
@@ -267,6 +267,11 @@ namespace FenreLio.Device
             }
             else if (v is NumberPicker)
                 text = "<" + ((NumberPicker)v).Value + ">";
+            else if (v is ImageView && ((ImageView)v).Drawable is Android.Graphics.Drawables.BitmapDrawable)
+            {
+                var b = ((Android.Graphics.Drawables.BitmapDrawable)((ImageView)v).Drawable).Bitmap;
+                text = "bitmap " + b.Width + "x" + b.Height;
+            }
             else if (v is WebView)
                 text = "url " + ((WebView)v).Url;
             else if (v is Android.Support.V7.Widget.Toolbar)
