@@ -211,16 +211,6 @@ namespace Android.Graphics
 		public int Width { get; }
 		public int Height { get; }
 		public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
-
-		/// <summary>Пишет заголовок PNG с размерами (пикселей нет); BitmapFactory читает его обратно</summary>
-		public bool Compress(CompressFormat format, int quality, Stream stream)
-		{
-			var head = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R',
-				(byte)(this.Width >> 24), (byte)(this.Width >> 16), (byte)(this.Width >> 8), (byte)this.Width,
-				(byte)(this.Height >> 24), (byte)(this.Height >> 16), (byte)(this.Height >> 8), (byte)this.Height, 8, 6, 0, 0, 0 };
-			stream.Write(head, 0, head.Length);
-			return true;
-		}
 		public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height) => CreateBitmap(source, x, y, width, height, null, false);
 
 		public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
@@ -237,6 +227,16 @@ namespace Android.Graphics
 				minY = Math.Min(minY, p.Y); maxY = Math.Max(maxY, p.Y);
 			}
 			return new Bitmap((int)Math.Round(maxX - minX), (int)Math.Round(maxY - minY));
+		}
+
+		/// <summary>Пишет заголовок PNG с размерами (пикселей нет); BitmapFactory читает его обратно</summary>
+		public bool Compress(CompressFormat format, int quality, Stream stream)
+		{
+			var head = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R',
+				(byte)(this.Width >> 24), (byte)(this.Width >> 16), (byte)(this.Width >> 8), (byte)this.Width,
+				(byte)(this.Height >> 24), (byte)(this.Height >> 16), (byte)(this.Height >> 8), (byte)this.Height, 8, 6, 0, 0, 0 };
+			stream.Write(head, 0, head.Length);
+			return true;
 		}
 	}
 
