@@ -248,7 +248,7 @@ namespace FenreLio.Device
             return row + v.GetType().Name + (id == null ? "" : "#" + id) + (text == null ? "" : " " + text) + (v.Clickable ? " *" : "");
         }
 
-        /// <summary>What the view shows: text, edit field, check state, spinner choice, page, drawn texts; null if nothing.</summary>
+        /// <summary>What the view shows: text, edit field, check state, spinner choice, picture size, page, drawn texts; null if nothing.</summary>
         static string Text(View v)
         {
             string text = null;
@@ -271,6 +271,11 @@ namespace FenreLio.Device
             }
             else if (v is NumberPicker)
                 text = "<" + ((NumberPicker)v).Value + ">";
+            else if (v is ImageView && ((ImageView)v).Drawable is Android.Graphics.Drawables.BitmapDrawable)
+            {
+                var b = ((Android.Graphics.Drawables.BitmapDrawable)((ImageView)v).Drawable).Bitmap;
+                text = "bitmap " + b.Width + "x" + b.Height;
+            }
             else if (v is WebView)
             {   // the page's text, then its links (tap one by its text)
                 var w = (WebView)v;
