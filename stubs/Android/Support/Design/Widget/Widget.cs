@@ -119,7 +119,9 @@ namespace Android.Support.Design.Widget
 		public int Duration { get; }
 		public string ActionText { get; private set; }
 		public Color ActionTextColor { get; private set; }
-		public bool IsShown { get; private set; }
+		bool shown;
+		/// <summary>Показан, пока не скрыт и его view в окне (snackbar закрытой activity уходит с ней)</summary>
+		public bool IsShown { get => this.shown && this.view.IsAttachedToWindow; private set => this.shown = value; }
 
 		public Snackbar SetAction(int resId, Action<View> clickHandler)
 		{
