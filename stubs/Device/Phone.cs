@@ -20,7 +20,7 @@ namespace FenreLio.Device
     public class Phone
     {
         public const string Help = "commands: screen | tap ID|TEXT (a view, or a web page's link) | type ID TEXT | ime ID | menu ID|home | select ID N | back | swipe [ID]"
-            + " | wait [S] | boot | jobs | notify N | gallery FILE | answer N|cancel | recreate | quit   (ID: an id name, or PARENT/ID)";
+            + " | wait [S] | boot | jobs | notify N | drag ID DX | gallery FILE | answer N|cancel | recreate | quit   (ID: an id name, or PARENT/ID)";
 
         /// <summary>Resources folder of the app (002_FenreLioDroid/Resources); found from the exe or the current folder when null.</summary>
         public string ResourcesDir;
@@ -101,6 +101,9 @@ namespace FenreLio.Device
                 case "gallery": return Run(() => Host.AddGalleryImage(Path.GetFullPath(arg)));
                 case "answer": return Run(() => Answer(arg), false);
                 case "recreate": return Run(() => Host.Recreate());
+                case "drag":
+                    var da = arg.Split(' ');
+                    return Run(() => Drag(Find(da[0]), float.Parse(da[1], System.Globalization.CultureInfo.InvariantCulture)));
                 default: return "unknown command '" + verb + "'\n" + Help;
             }
         }
@@ -429,6 +432,19 @@ namespace FenreLio.Device
                 return;
             }
             root.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, x, y, 0));
+        }
+
+        /// <summary>A finger drawn across the view from its centre, DX pixels sideways, in ten moves.</summary>
+        static void Drag(View v, float dx)
+        {
+            var p = new int[2];
+            v.GetLocationInWindow(p);
+            float x = p[0] + v.Width / 2f, y = p[1] + v.Height / 2f;
+            var root = v.RootView;
+            root.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0));
+            for (int i = 1; i <= 10; i++)
+                root.DispatchTouchEvent(MotionEvent.Obtain(0, i * 16, MotionEventActions.Move, x + dx * i / 10, y, 0));
+            root.DispatchTouchEvent(MotionEvent.Obtain(0, 176, MotionEventActions.Up, x + dx, y, 0));
         }
 
         void Select(View v, int n)

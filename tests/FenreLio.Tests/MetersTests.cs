@@ -53,6 +53,12 @@ namespace FenreLio.Tests
             var month = last.ToString("MMMM", new System.Globalization.CultureInfo("ru-RU")).Substring(0, 3);
             Assert.Contains("\"" + month + "\" \"" + last.Year + "\"", chart);
             Assert.Contains("\"0 м³\"", chart);
+
+            // a finger drags the chart back to earlier months; the phone turned keeps that range
+            var dragged = Regex.Match(_F.Phone.Do("drag chartView 300"), "MeterChartView#chartView draws (.*)").Groups[1].Value;
+            Assert.NotEqual(chart, dragged);
+            s = _F.Phone.Do("recreate");
+            Assert.Equal(dragged, Regex.Match(s, "MeterChartView#chartView draws (.*)").Groups[1].Value);
         }
 
         [Fact]

@@ -113,6 +113,8 @@ namespace FenreLio.Tests
                 OpenSettings("123456789", "123456");
                 _F.Phone.Do("tap fieldChangeEmail");
                 _F.Phone.Do("type etNewEmail ivan.new@example.org");
+                // the phone turned: the dialog comes back with the typed address
+                Assert.Contains("EditText#etNewEmail [ivan.new@example.org]", _F.Phone.Do("recreate"));
                 Assert.Contains("Адрес e-mail изменён", _F.Phone.Do("tap OK") + _F.Phone.Do("wait"));
                 Assert.Contains("\"ivan.new@example.org\"", _F.Phone.Do("menu nav_main_account"));
             }
