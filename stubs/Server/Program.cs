@@ -232,6 +232,7 @@ SessionGet("GetMutualSettlementsInfo", (a, q) => new
 	Data = Page(Ledger(a), r => r.Month, q.Query).Select(r => new
 	{
 		r.Month, r.Service, r.StartBalance, r.ChargedAmount, r.PaidAmount, ChargedBenefitAmont = 0m, ChargedBenefitVolume = 0m,
+		ChargedVolume = r.Service == data.Services[0] ? Math.Round(r.ChargedAmount / a.Tariff, 3) : (decimal?)null,
 		PaymentBalanceCorrection = 0m, ForgivenDebt = 0m, RestoredDebt = 0m, r.EndBalance
 	})
 });

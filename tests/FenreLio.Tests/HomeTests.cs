@@ -180,6 +180,7 @@ namespace FenreLio.Tests
             Assert.Equal(end.ToString("MMMM, yyyy", Ru), Field(details, "Период"));
             Assert.Equal(row.Groups[1].Value, Field(details, "Услуга"));
             Assert.Equal(row.Groups[2].Value, Field(details, "Начислено"));
+            Assert.Matches("^[\\d ,]+$", Field(details, "Объём начислений, м³"));
             Assert.Equal(row.Groups[3].Value, Field(details, "Оплачено"));
 
             _F.Phone.Do("back");

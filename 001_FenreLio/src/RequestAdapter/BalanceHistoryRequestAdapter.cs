@@ -68,6 +68,7 @@ namespace FenreLio.RequestAdapter
 
             bi.StartBalance = jObj["StartBalance"].ToObjectOrDefault<decimal?>();
             bi.ChargedAmount = jObj["ChargedAmount"].ToObjectOrDefault<decimal?>();
+            bi.ChargedVolume = jObj["ChargedVolume"].ToObjectOrDefault<decimal?>();
             bi.PaidAmount = jObj["PaidAmount"].ToObjectOrDefault<decimal?>();
             bi.ChargedBenefitAmont = jObj["ChargedBenefitAmont"].ToObjectOrDefault<decimal?>();
             bi.ChargedBenefitVolume = jObj["ChargedBenefitVolume"].ToObjectOrDefault<decimal?>();
