@@ -100,7 +100,7 @@ namespace FenreLio.Tests
 
             _F.Phone.Do("tap buttonSendValue");
             _F.Phone.Do("type fieldValue " + (prev - 1));
-            s = _F.Phone.Do("tap Передать");
+            s = WaitFor(_F.Phone.Do("tap Передать"), "Показания меньше");
             Assert.Contains("Показания меньше предыдущих (" + prev + ")", s);
 
             _F.Phone.Do("swipe swipeRefreshLayout");

@@ -26,6 +26,8 @@ namespace AndroidStandIn
 		bool _Busy;
 		int _Operations;
 		int _HttpRequests;
+		/// <summary>Наименьшее число занятых потоков пула: те, что заняты не приложением (вызывающий, тест-раннер)</summary>
+		int _BusyFloor = int.MaxValue;
 		ExceptionDispatchInfo _Error;
 
 		UiLoop()
@@ -84,7 +86,7 @@ namespace AndroidStandIn
 
 		/// <summary>
 		/// Обработать всё: очередь; при простое - перевести часы к следующему отложенному сообщению;
-		/// ждать незавершённые async void и HTTP-запросы (и короткое затишье после них) не дольше maxReal.
+		/// ждать незавершённые async void, HTTP-запросы и работу пула потоков (и короткое затишье после них) не дольше maxReal.
 		/// Исключение, упавшее на UI-потоке ("падение приложения"), пробрасывается здесь.
 		/// </summary>
 		public void RunUntilIdle(TimeSpan maxReal)
@@ -123,13 +125,23 @@ namespace AndroidStandIn
 					{
 						long completed = ThreadPool.CompletedWorkItemCount;
 						Monitor.Wait(this._Lock, TimeSpan.FromMilliseconds(Math.Min(QuietMillis, left.TotalMilliseconds)));
+						int busy = BusyWorkers();
+						this._BusyFloor = Math.Min(this._BusyFloor, busy);
 						if (this._Queue.Count == 0 && this._Delayed.Count == 0 && !this._Busy && this._Operations == 0 && this._HttpRequests == 0 &&
-							ThreadPool.CompletedWorkItemCount == completed && ThreadPool.PendingWorkItemCount == 0)
+							ThreadPool.CompletedWorkItemCount == completed && ThreadPool.PendingWorkItemCount == 0 && busy <= this._BusyFloor)
 							break;
 					}
 				}
 				this.ThrowError();
 			}
+		}
+
+		/// <summary>Потоки пула, занятые работой (долгий Task.Run ещё не завершён)</summary>
+		static int BusyWorkers()
+		{
+			ThreadPool.GetMaxThreads(out int max, out _);
+			ThreadPool.GetAvailableThreads(out int available, out _);
+			return max - available;
 		}
 
 		void ThrowError()
