@@ -245,7 +245,7 @@ namespace FenreLio.Droid
 			#region Progress 
 			canvas.DrawRoundRect(new RectF(left, progressTop, right, progressTop + _ProgressHeight), _Radius, _Radius, paintProgressBack);
 			var progressWidth = (right - left) * _Progress;
-			canvas.DrawRoundRect(new RectF(left, progressTop, progressWidth, progressTop + _ProgressHeight), _Radius, _Radius, paintProgress);
+			canvas.DrawRoundRect(new RectF(left, progressTop, left + progressWidth, progressTop + _ProgressHeight), _Radius, _Radius, paintProgress);
 			#endregion
 
 			#region Caption and Value
@@ -268,7 +268,7 @@ namespace FenreLio.Droid
 			#endregion
 
 			#region Description
-			paintDesciption.GetTextBounds(_Caption, 0, _Caption.Length, bounds);
+			paintDesciption.GetTextBounds(_Description, 0, _Description.Length, bounds);
 			var descY1 = progressTop + _ProgressHeight - bounds.Top + _DescriptionPaddingTop;
 			var descY2 = progressTop + _ProgressHeight - bounds.Top * 0.5f;
 			var descriptionY = MathExt.Lerp(descY1, descY2, _DescriptionParam);
@@ -546,7 +546,7 @@ namespace FenreLio.Droid
 
 		public void SetFilledState(float targetValue, float targetMax, string targetDescripton, bool smooth = true) {
 
-			if (targetState != null)
+			if (targetState != null && targetState != currentState)
 				targetState.Dispose();
 
 			targetState = new StateFilled(this, targetValue, targetMax, targetDescripton);
@@ -559,7 +559,7 @@ namespace FenreLio.Droid
 		}
 
 		public void SetEmptyState(bool smooth = true) {
-			if (targetState != null) {
+			if (targetState != null && targetState != currentState) {
 				targetState.Dispose();
 			}
 			targetState = new StateEmpty(this);
@@ -584,7 +584,8 @@ namespace FenreLio.Droid
 			{
 				if (targetState != null)
 				{
-					targetState.Dispose();
+					if (targetState != currentState)
+						targetState.Dispose();
 					targetState = null;
 				}
 				return;
@@ -605,6 +606,8 @@ namespace FenreLio.Droid
 					prevState.ChangeComplete += PrevState_ChangeComplete;
 					prevState.SetSmooth(false);
 				}
+				else
+					prevState.Dispose();
 
 				if (!currentState.IsOn && currStateTypeMoreNear)
 				{
@@ -629,7 +632,8 @@ namespace FenreLio.Droid
 
 		void PrevState_ChangeComplete(ViewState<EState, BalanceProgressBar> state)
 		{
-			state.ChangeComplete -= CurrentState_ChangeComplete;
+			state.ChangeComplete -= PrevState_ChangeComplete;
+			state.Dispose();
 			prevStateChanging = false;
 
 			ProcessStates();
@@ -717,7 +721,7 @@ namespace FenreLio.Droid
 
 		class StateLoading : ViewState<EState, BalanceProgressBar>
 		{
-			public StateLoading(BalanceProgressBar view) : base (EState.empty, view)
+			public StateLoading(BalanceProgressBar view) : base (EState.loading, view)
 			{
 			}
 

@@ -13,6 +13,8 @@ namespace FenreLio.Droid
 		/// <summary>Анимация включённого состояния</summary>
 		Android.Animation.Animator runAnimator;
 
+		bool disposed;
+
 		protected ViewState(TState type, TView view, bool isOn = false)
 		{
 			this.Type = type;
@@ -74,7 +76,7 @@ namespace FenreLio.Droid
 		void Complete(bool on)
 		{
 			this.IsOn = on;
-			if (on)
+			if (on && !this.disposed)
 			{
 				this.runAnimator = this.GetRunAnimator();
 				if (this.runAnimator != null)
@@ -101,9 +103,10 @@ namespace FenreLio.Droid
 			}
 		}
 
-		/// <summary>Начатая смена состояния доводится до конца (контрол ждёт ChangeComplete), останавливается только анимация включённого состояния</summary>
+		/// <summary>Начатая смена состояния доводится до конца (контрол ждёт ChangeComplete), останавливается анимация включённого состояния и больше не запускается</summary>
 		public virtual void Dispose()
 		{
+			this.disposed = true;
 			this.CancelRunAnimator();
 		}
 	}
