@@ -37,6 +37,7 @@ namespace FenreLio.Droid
             listGroup.Add(view.FindViewById<CollapseGroup>(Resource.Id.groupOneC));
             listGroup.Add(view.FindViewById<CollapseGroup>(Resource.Id.groupVDGO));
                
+            listFieldInfo.Clear();
             foreach (CollapseGroup item in listGroup)
             {
                 AddFieldsFromGroup(item);

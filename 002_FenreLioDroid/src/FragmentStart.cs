@@ -21,6 +21,7 @@ namespace FenreLio.Droid
 
             // id плитки - id пункта бокового меню, раздел которого она открывает
             var llTiles = view.FindViewById<LinearLayout>(Resource.Id.llTiles);
+            listTile.Clear();
             for (int i = 0; i < llTiles.ChildCount; i++)
             {
                 var tile = llTiles.GetChildAt(i) as LargeImageButton;

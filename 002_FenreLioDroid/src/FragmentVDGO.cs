@@ -26,6 +26,7 @@ namespace FenreLio.Droid
             swipeRefreshLayout.SetColorSchemeResources(Resource.Color.colorAccent);
 
             var llGroupFields = view.FindViewById<LinearLayout>(Resource.Id.llGroupFields);
+            listFieldInfo.Clear();
             AddFieldsFromGroup(llGroupFields);
 
             var layoutListener = new OnGlobalLayoutListener(view);

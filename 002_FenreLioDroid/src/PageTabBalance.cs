@@ -56,6 +56,7 @@ namespace FenreLio.Droid
         {
             LinearLayout linearLayoutProgressContainer = view.FindViewById<LinearLayout>(Resource.Id.linearLayoutProgressContainer);
 
+            listProgressBar.Clear();
             listProgressBar.Add(view.FindViewById<BalanceProgressBar>(Resource.Id.BalanceProgressX0));
             listProgressBar.Add(view.FindViewById<BalanceProgressBar>(Resource.Id.BalanceProgressX1));
             listProgressBar.Add(view.FindViewById<BalanceProgressBar>(Resource.Id.BalanceProgressX2));
