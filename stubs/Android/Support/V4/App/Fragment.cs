@@ -56,13 +56,18 @@ namespace Android.Support.V4.App
 		public virtual void OnDestroyOptionsMenu() { }
 		public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
 
-		/// <summary>OnCreate, OnCreateView (view - в контейнер), OnViewStateRestored</summary>
+		/// <summary>OnCreate, OnCreateView, сохранённые дочерние фрагменты (до страниц ViewPager: он находит их по тегу), view - в контейнер, OnViewStateRestored</summary>
 		internal void PerformCreate()
 		{
 			var state = this.SavedState;
 			this.SavedState = null;
 			this.OnCreate(state);
 			this.View = this.OnCreateView(LayoutInflater.From(this.Activity), this.Container, state);
+			if (state != null && this.View != null)
+			{
+				this.ChildFragmentManager.RestoreState(state);
+				this.ChildFragmentManager.ExecutePendingTransactions();
+			}
 			if (this.View != null)
 				this.Container?.AddView(this.View);
 			this.OnViewStateRestored(state);
@@ -85,7 +90,7 @@ namespace Android.Support.V4.App
 		internal void PerformSaveInstanceState(Bundle outState)
 		{
 			this.OnSaveInstanceState(outState);
-			this._ChildFragmentManager?.DispatchSaveInstanceState();
+			this._ChildFragmentManager?.SaveState(outState);
 		}
 
 		/// <summary>Снять: OnPause, OnDestroyOptionsMenu, view из контейнера, OnDestroy</summary>
@@ -201,13 +206,7 @@ namespace Android.Support.V4.App
 					f.PerformPause();
 		}
 
-		internal void DispatchSaveInstanceState()
-		{
-			foreach (var f in this._Added.ToArray())
-				f.PerformSaveInstanceState(new Bundle());
-		}
-
-		/// <summary>Пересоздание activity: фрагменты запоминаются классом, контейнером, тегом и своим состоянием</summary>
+		/// <summary>Пересоздание activity: фрагменты запоминаются классом, контейнером, тегом и своим состоянием (с дочерними)</summary>
 		internal void SaveState(Bundle outState)
 		{
 			var saved = new List<(Type, int, string, Bundle)>();
@@ -346,9 +345,10 @@ namespace Android.Support.V4.App
 			if (fragment == null)
 			{
 				fragment = this.GetItem(position);
-				fragment.MenuVisible = false;
 				(this._Transaction ??= this._Manager.BeginTransaction()).Add(container, fragment, tag);
 			}
+			if (fragment != this._Primary)
+				fragment.MenuVisible = false;
 			return fragment;
 		}
 
