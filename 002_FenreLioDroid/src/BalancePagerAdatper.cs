@@ -35,6 +35,12 @@ namespace FenreLio.Droid
 			return null;
 		}
 
+		public override Java.Lang.Object InstantiateItem(Android.Views.ViewGroup container, int position)
+		{
+			fragments[position] = (Fragment)base.InstantiateItem(container, position);
+			return fragments[position];
+		}
+
 		public Fragment GetFragment(int idx)
 		{
 			return fragments[idx];

@@ -34,6 +34,18 @@ namespace FenreLio.Tests
         }
 
         [Fact]
+        public void BalanceHistoryLoadsWhenOpenedAfterThePhoneTurned()
+        {
+            _F.LogIn("123456789", "123456");
+            _F.Phone.Do("menu nav_main_balance");
+            _F.Phone.Do("recreate");
+            _F.Phone.Do("tap ИСТОРИЯ");
+            var s = _F.Phone.Do("wait 5");
+
+            Assert.Contains("tvMonth \"" + DateTime.Today.ToString("MMMM, yyyy", new CultureInfo("ru-RU")) + "\"", s);
+        }
+
+        [Fact]
         public void RefreshShowsServerDownThenLogsInAgainOnANewServer()
         {
             _F.LogIn("123456789", "123456");
