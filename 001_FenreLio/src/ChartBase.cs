@@ -1001,7 +1001,6 @@ namespace FenreLio
             if (!disposed)
             {
 
-                Update = null;
                 seriesByName.Clear();
                 renderer.Dispose();
                 renderer = null;
@@ -1012,9 +1011,14 @@ namespace FenreLio
                 paints.Clear();
                 labelXCallback = null;
                 labelYCallback = null;
+                AnimationDisabled = true;
+                StopScrollAnimation();
+                if (animatorChangeValues != null)
+                    animatorChangeValues.Cancel();
                 StopMoving();
                 StopSpringAnimation();
                 StopMaxMinValuesAnimating();
+                Update = null;
                 OnScrollChanged = null;
                 disposed = true;
                 if (gradientBarEffect != null)

@@ -129,5 +129,11 @@ namespace FenreLio.Droid
             }
             return true;
         }
+
+        protected override void OnDetachedFromWindow()
+        {
+            base.OnDetachedFromWindow();
+            chart.Dispose();
+        }
     }
 }

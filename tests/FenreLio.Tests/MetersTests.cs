@@ -74,6 +74,7 @@ namespace FenreLio.Tests
                 var sent = Regex.Match(s, "successMessageView \"Показания счётчика СГМН-1 G6 переданы: (.+) м³\"").Groups[1].Value;
                 Assert.Equal((prev + 7).ToString(), Regex.Replace(sent, "\\D", ""));
 
+                // the old meters screen closes while its chart still animates the new reading: the chart is disposed
                 s = _F.Phone.Do("tap goMainButton");
                 Assert.StartsWith("== MainActivity \"Главная\"", s);
                 var expected = (prev + 7) + " от " + DateTime.Today.ToString("dd.MM.yyyy");
