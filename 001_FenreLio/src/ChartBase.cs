@@ -214,9 +214,12 @@ namespace FenreLio
             UpdateMaxMinValues();
             if (changed)
             {
-                if (!AnimationDisabled)
+                if (!AnimationDisabled && animate)
                     needAnimateData = true;
-                AnimateChangeData();
+                if (animate)
+                    AnimateChangeData();
+                else
+                    ApplyNewData();
             }
             Update();
         }
@@ -356,6 +359,8 @@ namespace FenreLio
                 {
                     _MaxValueLabelLength = value;
                     UpdateLeftGraphMargin();
+                    graphWidth = width - graphMarginLeft;
+                    UpdateHorizAxisGuides();
                     Update();
                 }
             }
@@ -398,7 +403,7 @@ namespace FenreLio
             set
             {
                 float v = DpToPx(value);
-                if (v != value)
+                if (v != _MinDistBetweenGuidesInPx)
                 {
                     _MinDistBetweenGuidesInPx = v;
                     UpdateVertAxisGuides();
@@ -411,7 +416,7 @@ namespace FenreLio
             set
             {
                 float v = DpToPx(value);
-                if (v != value)
+                if (v != _MinDistBetweenGuidesInPxHor)
                 {
                     _MinDistBetweenGuidesInPxHor = v;
                     UpdateHorizAxisGuides();
@@ -746,6 +751,8 @@ namespace FenreLio
             if (animatorMaxMinValues != null)
                 return;
             currentValueStage = 0;
+            if (animatorChangeValues != null)
+                animatorChangeValues.Cancel();
             animatorChangeValues = Ioc.Curr.GetInstance<IValueAnimator>();
             animatorChangeValues.AnimationEnd += AnimatorChangeValues_AnimationEnd;
             animatorChangeValues.StartValue = 0;
@@ -1215,7 +1222,9 @@ namespace FenreLio
             {
                 _StartX = targetScrollStartX;
                 _EndX = targetScrollEndX;
+                UpdateMaxMinValues();
                 OnScrollChanged?.Invoke(this, _StartX, _EndX);
+                Update();
                 return;
             }
             animatorScroll = Ioc.Curr.GetInstance<IValueAnimator>();

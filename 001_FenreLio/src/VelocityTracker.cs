@@ -4,6 +4,7 @@ internal class VelocityTracker
 {
     float[] data;
     int currIdx = 0;
+    int count = 0;
     double prevTime = 0;
     float prevPos;
 
@@ -19,6 +20,7 @@ internal class VelocityTracker
             data[i] = 0;
         }
 
+        count = 0;
         prevTime = 0;
         prevPos = 0;
     }
@@ -42,6 +44,8 @@ internal class VelocityTracker
                 float speed = (float)((position - prevPos) / d);
 
                 data[currIdx++] = speed;
+                if (count < data.Length)
+                    count++;
                 if (currIdx >= data.Length)
                 {
                     currIdx = 0;
@@ -63,7 +67,7 @@ internal class VelocityTracker
             sum += d;
         }
 
-        return sum / data.Length;
+        return count == 0 ? 0 : sum / count;
     }
 }
 }
