@@ -214,9 +214,12 @@ namespace FenreLio
             UpdateMaxMinValues();
             if (changed)
             {
-                if (!AnimationDisabled)
+                if (!AnimationDisabled && animate)
                     needAnimateData = true;
-                AnimateChangeData();
+                if (animate)
+                    AnimateChangeData();
+                else
+                    ApplyNewData();
             }
             Update();
         }
@@ -356,6 +359,8 @@ namespace FenreLio
                 {
                     _MaxValueLabelLength = value;
                     UpdateLeftGraphMargin();
+                    graphWidth = width - graphMarginLeft;
+                    UpdateHorizAxisGuides();
                     Update();
                 }
             }
@@ -398,7 +403,7 @@ namespace FenreLio
             set
             {
                 float v = DpToPx(value);
-                if (v != value)
+                if (v != _MinDistBetweenGuidesInPx)
                 {
                     _MinDistBetweenGuidesInPx = v;
                     UpdateVertAxisGuides();
@@ -411,7 +416,7 @@ namespace FenreLio
             set
             {
                 float v = DpToPx(value);
-                if (v != value)
+                if (v != _MinDistBetweenGuidesInPxHor)
                 {
                     _MinDistBetweenGuidesInPxHor = v;
                     UpdateHorizAxisGuides();
@@ -746,6 +751,8 @@ namespace FenreLio
             if (animatorMaxMinValues != null)
                 return;
             currentValueStage = 0;
+            if (animatorChangeValues != null)
+                animatorChangeValues.Cancel();
             animatorChangeValues = Ioc.Curr.GetInstance<IValueAnimator>();
             animatorChangeValues.AnimationEnd += AnimatorChangeValues_AnimationEnd;
             animatorChangeValues.StartValue = 0;
@@ -1001,7 +1008,6 @@ namespace FenreLio
             if (!disposed)
             {
 
-                Update = null;
                 seriesByName.Clear();
                 renderer.Dispose();
                 renderer = null;
@@ -1012,9 +1018,14 @@ namespace FenreLio
                 paints.Clear();
                 labelXCallback = null;
                 labelYCallback = null;
+                AnimationDisabled = true;
+                StopScrollAnimation();
+                if (animatorChangeValues != null)
+                    animatorChangeValues.Cancel();
                 StopMoving();
                 StopSpringAnimation();
                 StopMaxMinValuesAnimating();
+                Update = null;
                 OnScrollChanged = null;
                 disposed = true;
                 if (gradientBarEffect != null)
@@ -1211,7 +1222,9 @@ namespace FenreLio
             {
                 _StartX = targetScrollStartX;
                 _EndX = targetScrollEndX;
+                UpdateMaxMinValues();
                 OnScrollChanged?.Invoke(this, _StartX, _EndX);
+                Update();
                 return;
             }
             animatorScroll = Ioc.Curr.GetInstance<IValueAnimator>();
