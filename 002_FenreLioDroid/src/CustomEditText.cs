@@ -55,6 +55,7 @@ namespace FenreLio.Droid
                     var text = Text.Insert(position, "\n");
                     Text = text;
                     SetSelection(position + 1);
+                    return true;
                 }
             }
             return base.OnKeyDown(keyCode, e);

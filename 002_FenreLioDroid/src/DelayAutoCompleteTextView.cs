@@ -91,7 +91,7 @@ namespace FenreLio.Droid
                     dataLoader.OnCompleteLoading(this);
                     dataLoader.OnStopLoading(this);
                 }
-                catch(OperationCanceledException)
+                catch(System.Exception)
                 {
                     dataLoader.OnStopLoading(this);
                     return;
@@ -160,7 +160,7 @@ namespace FenreLio.Droid
 
         public override bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e)
         {
-            if (!_DisableEnterAction && keyCode == Keycode.Enter)
+            if (!_DisableEnterAction && keyCode == Keycode.Enter && !IsPopupShowing)
             {
                 int pos = SelectionStart;
                 if (pos >= 0)
@@ -168,6 +168,7 @@ namespace FenreLio.Droid
                     string str = Text.Insert(pos, "\n");
                     Text = str;
                     SetSelection(pos + 1);
+                    return true;
                 }
             }
 

@@ -35,7 +35,6 @@ namespace FenreLio.Droid
 
         protected ProgressAutoCompleteTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
-            Init();
         }
 
         private void Init()
