@@ -120,7 +120,7 @@ namespace FenreLio.Droid
 					{
 						this.Enabled = true;
 						this.progressView.Visibility = Android.Views.ViewStates.Gone;
-						this.swToggle.Visibility = Android.Views.ViewStates.Visible;
+						this.swToggle.Visibility = this._HideSwitch ? Android.Views.ViewStates.Gone : Android.Views.ViewStates.Visible;
 					}
 				}
 			}
@@ -894,7 +894,7 @@ namespace FenreLio.Droid
 
 		public string LongDateFormat(System.DateTime dt)
 		{
-			return dt.ToLongDateString();
+			return this._LongDateFormat.Format(new Java.Util.Date(dt.Year - 1900, dt.Month - 1, dt.Day));
 		}
 
 		public string DateFormatWithDayOfWeek(DateTime dt)
@@ -906,7 +906,7 @@ namespace FenreLio.Droid
 		{
 			var months = new string[12];
 			for (int i = 0; i < 12; ++i)
-				months[i] = new System.DateTime(2000, i + 1, 1).ToString("MMMM");
+				months[i] = new System.DateTime(2000, i + 1, 1).ToString("MMMM", this._CultureInfo);
 			return months;
 		}
 
