@@ -133,7 +133,8 @@ namespace FenreLio.Droid
 
                     using (var _t = dialog.FindViewById<TextView>(this.Resources.GetIdentifier("alertTitle", "id", "android")))
                     {
-                        _t.Gravity = GravityFlags.Center;
+                        if (_t != null)
+                            _t.Gravity = GravityFlags.Center;
                         _t?.SetTextColor(color);
                     }
 
@@ -459,6 +460,7 @@ namespace FenreLio.Droid
         List<string> listItems = new List<string>();
         public void SetItems(List<string> items)
         {
+            listItems.Clear();
             listItems.AddRange(items);
         }
 
