@@ -116,6 +116,30 @@ namespace FenreLio.Droid
                 dest.WriteLong(startDate.ToBinary());
                 dest.WriteLong(endDate.ToBinary());
             }
+
+            [Java.Interop.ExportField("CREATOR")]
+            static SavedStateCreator InitializeCreator()
+            {
+                return new SavedStateCreator();
+            }
+
+            class SavedStateCreator : Java.Lang.Object, IParcelableClassLoaderCreator
+            {
+                public Java.Lang.Object CreateFromParcel(Parcel source)
+                {
+                    return new SavedState(source);
+                }
+
+                public Java.Lang.Object CreateFromParcel(Parcel source, ClassLoader loader)
+                {
+                    return new SavedState(source);
+                }
+
+                public Java.Lang.Object[] NewArray(int size)
+                {
+                    return new SavedState[size];
+                }
+            }
         }
         public DateTime StartDate
         {
