@@ -191,7 +191,7 @@ namespace FenreLio.Droid
                 if (btn != null)
                     btn.SetTextColor(accent);
             }
-            using (var btn = datePickerDialog.GetButton((int) DialogButtonType.Negative))
+            using (var btn = datePickerDialog.GetButton((int) DialogButtonType.Positive))
             {
                 if (btn != null)
                     btn.SetTextColor(accent);
@@ -223,7 +223,6 @@ namespace FenreLio.Droid
         {
             _LastSetDate = e.Date;
             tiMain.Text = e.Date.ToString("dd.MM.yyyy");
-            ReleaseDateDialog();
         }
 
         private void DialogClosed()
@@ -453,13 +452,13 @@ namespace FenreLio.Droid
                     }
                     else if(attr == Resource.Styleable.CustomAttributes_iconPaddingL)
                     {
-                        var val = ta.GetLayoutDimension(attr, ivIcon.PaddingRight);
-                        this.ivIcon.SetPadding(this.ivIcon.PaddingLeft, this.ivIcon.PaddingTop, val, this.ivIcon.PaddingBottom);
+                        var val = ta.GetLayoutDimension(attr, ivIcon.PaddingLeft);
+                        this.ivIcon.SetPadding(val, this.ivIcon.PaddingTop, this.ivIcon.PaddingRight, this.ivIcon.PaddingBottom);
                     }
                     else if(attr == Resource.Styleable.CustomAttributes_iconPaddingR)
                     {
                         var val = ta.GetLayoutDimension(attr, ivIcon.PaddingRight);
-                        this.ivIcon.SetPadding(val, this.ivIcon.PaddingTop, this.ivIcon.PaddingRight, this.ivIcon.PaddingBottom);
+                        this.ivIcon.SetPadding(this.ivIcon.PaddingLeft, this.ivIcon.PaddingTop, val, this.ivIcon.PaddingBottom);
                     }
                     else if(attr == Resource.Styleable.CustomAttributes_textPaddingL)
                     {
@@ -468,11 +467,11 @@ namespace FenreLio.Droid
                     }
                     else if(attr == Resource.Styleable.CustomAttributes_iconColorActive)
                     {
-                        this.SetIconColor(ta.GetColor(attr, (int)this.iconColor));
+                        this.SetIconColorActive(ta.GetColor(attr, (int)this.iconColorActive));
                     }
                     else if(attr == Resource.Styleable.CustomAttributes_iconColor)
                     {
-                        this.SetIconColorActive(ta.GetColor(attr, (int)this.iconColorActive));
+                        this.SetIconColor(ta.GetColor(attr, (int)this.iconColor));
                     }
                     else if(attr == Resource.Styleable.CustomAttributes_fiValidation)
                     {
