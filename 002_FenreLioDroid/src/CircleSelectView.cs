@@ -51,6 +51,7 @@ namespace FenreLio.Droid
 
         protected override void OnDetachedFromWindow()
         {
+            base.OnDetachedFromWindow();
             DestroyBitmap();
         }
 

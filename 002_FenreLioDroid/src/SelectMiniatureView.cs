@@ -41,7 +41,6 @@ namespace FenreLio.Droid
 
         protected SelectMiniatureView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
-            Init();
         }
         
         private void Init()
@@ -110,7 +109,7 @@ namespace FenreLio.Droid
 
         public void Rotate(float angle)
         {
-            using (Bitmap bitmap = ((Android.Graphics.Drawables.BitmapDrawable)imageView.Drawable).Bitmap)
+            using (Bitmap bitmap = (imageView.Drawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap)
             {
                 if (bitmap != null)
                 {
@@ -200,8 +199,8 @@ namespace FenreLio.Droid
 
         private Rect GetRealPhotoRect()
         {
-            int imageWidth = imageView.Drawable.IntrinsicWidth;
-            int imageHeight = imageView.Drawable.IntrinsicHeight;
+            int imageWidth = imageView.Drawable?.IntrinsicWidth ?? 0;
+            int imageHeight = imageView.Drawable?.IntrinsicHeight ?? 0;
 
             imageView.ImageMatrix.GetValues(values);
             
@@ -261,6 +260,7 @@ namespace FenreLio.Droid
 
         protected override void OnDetachedFromWindow()
         {
+            base.OnDetachedFromWindow();
         }
 
         public override bool OnTouchEvent(MotionEvent e)
