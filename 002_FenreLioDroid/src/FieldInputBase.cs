@@ -223,6 +223,7 @@ namespace FenreLio.Droid
         {
             _LastSetDate = e.Date;
             tiMain.Text = e.Date.ToString("dd.MM.yyyy");
+            ReleaseDateDialog();
         }
 
         private void DialogClosed()

@@ -35,6 +35,7 @@ namespace FenreLio.Droid
 
         protected ProgressAutoCompleteTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+            Init();
         }
 
         private void Init()

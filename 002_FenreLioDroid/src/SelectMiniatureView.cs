@@ -41,6 +41,7 @@ namespace FenreLio.Droid
 
         protected SelectMiniatureView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+            Init();
         }
         
         private void Init()
