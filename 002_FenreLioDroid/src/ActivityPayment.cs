@@ -135,6 +135,7 @@ namespace FenreLio.Droid
 			catch (Exception exception)
 			{
 				Log.Error(LOG_TAG, exception);
+				HideProgress();
 				UiHelper.ShowOkSnackbar(parentLayout, Resource.String.error_input);
 			}
 		}
