@@ -47,7 +47,7 @@ namespace FenreLio.Droid
             globalLayoutListener.OnLoadLayout += GlobalLayoutListener_OnLoadLayout;
 
             var launchParams = Intent.GetStringExtra("LaunchParams");
-            if (launchParams != null)
+            if (launchParams != null && savedInstanceState == null)
             {
                 if (launchParams == "StartRegistration")
                     RunRegistrationIfNotSignIn();
