@@ -135,6 +135,10 @@ namespace FenreLio.Droid
 					ShowAboutDialog();
 				if (bundle.GetBoolean(BundleFields.DialogConfirm))
 					ShowExitDialog();
+
+				string photoPath = bundle.GetString(BundleFields.Uri);
+				if (photoPath != null)
+					currentPhotoPath = Uri.Parse(photoPath);
 			}
 			else
 				LoadFragment(Resource.Id.nav_main_home, false, true);
@@ -394,6 +398,7 @@ namespace FenreLio.Droid
 			outState.PutIntArray(sStackCurrentMenuRes, stackCurrMenuRes.ToArray());
 			outState.PutBoolean(BundleFields.Dialog, aboutDialog != null);
 			outState.PutBoolean(BundleFields.DialogConfirm, exitDialog != null);
+			outState.PutString(BundleFields.Uri, currentPhotoPath?.ToString());
 
 			base.OnSaveInstanceState(outState);
 		}
