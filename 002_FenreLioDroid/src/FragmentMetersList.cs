@@ -357,5 +357,16 @@ namespace FenreLio.Droid
 
 			AppLk.AccountManager.CurrentAccount.RefreshGasMeters();
 		}
+
+		public override void OnDestroy()
+		{
+			base.OnDestroy();
+
+			if (meterDataDialog != null)
+			{
+				meterDataDialog.Dismiss();
+				meterDataDialog = null;
+			}
+		}
 	}
 }

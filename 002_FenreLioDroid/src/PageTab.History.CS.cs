@@ -573,6 +573,12 @@ namespace FenreLio.Droid
 			base.OnDestroy();
 
 			adapter.NeedLoading -= Adapter_NeedLoading;
+
+			if (dialog != null)
+			{
+				dialog.Dismiss();
+				dialog = null;
+			}
 		}
 
 
