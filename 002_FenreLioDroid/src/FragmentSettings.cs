@@ -191,6 +191,11 @@ namespace FenreLio.Droid
 			base.OnPause();
 			RemoveEvents(AppLk.AccountManager.CurrentAccount);
 			AppLk.AccountManager.OnAccountChange -= AccountManager_OnAccountChange;
+			if (progressDialog != null)
+			{
+				progressDialog.Dismiss();
+				progressDialog = null;
+			}
 			if (swipeRefreshLayout != null)
 			{
 				swipeRefreshLayout.Refreshing = false;
