@@ -54,6 +54,13 @@ namespace FenreLio.Droid
                 view = activity.LayoutInflater.Inflate(resource, null);
             }
 
+            foreach (int res in to)
+            {
+                var tv = view.FindViewById<TextView>(res);
+                if (tv != null)
+                    tv.Text = "";
+            }
+
             foreach (var dd in data[position])
             {
                 int res = GetResource(dd.Key);
