@@ -32,8 +32,11 @@ namespace FenreLio.Droid
 
         void Request_OnRefresh(IRequestAdapter ra)
         {
-            list.Clear();
-            FillResults(list, RequestAdapter);
+            lock (list)
+            {
+                list.Clear();
+                FillResults(list, RequestAdapter);
+            }
         }
 
         protected Activity Activity { private set; get; }
@@ -123,10 +126,13 @@ namespace FenreLio.Droid
                 String filterString = constraint.ToString().ToLower();
                 var tmp = new List<E>();
 
-                foreach (var si in parent.list)
+                lock (parent.list)
                 {
-                    if (si.GetFilterableString().ToLower().Contains(filterString))
-                        tmp.Add(si);
+                    foreach (var si in parent.list)
+                    {
+                        if (si.GetFilterableString().ToLower().Contains(filterString))
+                            tmp.Add(si);
+                    }
                 }
 
                 returnObj.Count = tmp.Count;
