@@ -623,7 +623,7 @@ namespace FenreLio.Droid
 				if (currStateTypeMoreNear)
 					currentState.SetFast(true);
 
-				ProcessStates();
+				ProcessStates(false);
 
 				if (prevState != null)
 					prevState.Dispose();

@@ -52,8 +52,7 @@ namespace FenreLio.Droid
             var item = listData[position];
             field.Caption = item.Caption;
             field.Text = item.Text;
-            if (item.Icon != null)
-                field.Img = item.Icon;
+            field.Img = item.Icon;
             return field;
         }
     }

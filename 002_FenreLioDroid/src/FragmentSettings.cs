@@ -204,6 +204,22 @@ namespace FenreLio.Droid
 			}
 		}
 
+		public override void OnDestroy()
+		{
+			base.OnDestroy();
+
+			if (changePassDialog != null)
+			{
+				changePassDialog.Dismiss();
+				changePassDialog = null;
+			}
+			if (changeEmailDialog != null)
+			{
+				changeEmailDialog.Dismiss();
+				changeEmailDialog = null;
+			}
+		}
+
 		void AddEvents(Account account)
 		{
 			account.OnDeliverySettingsRefresh += OnInfoRefresh;
