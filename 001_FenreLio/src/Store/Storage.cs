@@ -33,8 +33,8 @@ namespace FenreLio.Store
                 {
                     conn.BeginTransaction();
 
-                    conn.Delete(record);
                     conn.CreateTable<T>();
+                    conn.Delete(record);
                     conn.InsertOrReplace(record);
 
                     conn.Commit();
@@ -181,6 +181,7 @@ namespace FenreLio.Store
                     catch (Exception ex)
                     {
                         Log.Error(LOG_TAG, ex);
+                        db.Rollback();
                     }
                 });
             }
