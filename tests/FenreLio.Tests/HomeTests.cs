@@ -205,6 +205,34 @@ namespace FenreLio.Tests
         }
 
         [Fact]
+        public void PaymentsReportRefreshedAfterANewPaymentLoadsTheOlderOnesOnce()
+        {
+            var session = OtherPhoneSession();
+            Func<JsonArray> payments = () => Server("GetPaymentsInfo?sessionId=" + session + "&rId=1")["Payments"].AsArray();
+            // payments from another phone: 31 before the report opens (more than its page of 30), one more before the refresh
+            Action pay = () => new HttpClient().GetStringAsync(Environment.GetEnvironmentVariable("FENRELIO_SERVER_URL")
+                + "PaymentPage/Pay?paymentId=" + (int)Server("GetNewPaymentLink?sessionId=" + session + "&rId=1&amount=100")["PaymentId"]).Wait();
+            try
+            {
+                for (int i = payments().Count; i < 31; i++)
+                    pay();
+                LogIn();
+                Do("menu nav_main_balance");
+                Do("tap buttonPaymentsReport");
+                pay();
+                Do("swipe SwipeRefreshLayout");
+                var s = Do("wait");
+                var expected = payments().Select(p => DateTime.Parse((string)p["Date"], CultureInfo.InvariantCulture).ToString("dd MMMM yyyy г.", Ru) + " | " + (string)p["Location"]);
+                Assert.Equal(expected, Regex.Matches(s, "textViewDate \"([^\"]+)\" \\| textViewPlace \"([^\"]+)\"").Select(m => m.Groups[1].Value + " | " + m.Groups[2].Value));
+            }
+            finally
+            {
+                _F.StopServer();
+                _F.StartServer();
+            }
+        }
+
+        [Fact]
         public void VdgoShowsItsDatesAndText()
         {
             LogIn();

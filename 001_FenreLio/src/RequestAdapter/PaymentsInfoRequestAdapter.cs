@@ -153,6 +153,7 @@ namespace FenreLio.RequestAdapter
 				listPaymentInfo = refilteredList;
 				listPaymentInfo.Sort (comparer);
 			} else {
+				listPaymentInfo.RemoveRange (Skip.Value, listPaymentInfo.Count - Skip.Value);
 				listPaymentInfo.AddRange (tmpListPaymentInfo);
 				listPaymentInfo.Sort (comparer);
 			}
