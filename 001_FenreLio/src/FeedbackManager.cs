@@ -44,7 +44,9 @@ namespace FenreLio
 						{
 							if (existingPair.Answer.Text != cb.Answer.Text)
 							{
+								dictMessageToPair.Remove(existingPair.Answer);
 								existingPair.Answer = cb.Answer;
+								dictMessageToPair.Add(cb.Answer, existingPair);
                                 existingPair.UpdateTime = DateTime.Now;
                                 OnCallbackUpdate?.Invoke(existingPair);
 							}
@@ -62,7 +64,7 @@ namespace FenreLio
 
 		void AddCallback(CallbackPair cb, bool isClient = false)
 		{
-			var date = (DateTime)cb.Question.Date;
+			var date = cb.Question?.Date;
 			
 			if (cb.Question != null)
 			{
@@ -77,7 +79,7 @@ namespace FenreLio
 			int index = listCallbacks.Count - 1;
 			for (; index >= 0; index--)
 			{
-				if (date > (DateTime)listCallbacks[index].Question.Date)
+				if (date > listCallbacks[index].Question?.Date)
 				{
 					break;
 				}
@@ -164,7 +166,7 @@ namespace FenreLio
 		{
 			if(listCallbacks.Count > 0)
 			{
-				return listCallbacks[0].Question.Date;
+				return listCallbacks[0].Question?.Date;
 			}
 			return null;
 		}
