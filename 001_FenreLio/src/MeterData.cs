@@ -17,6 +17,7 @@ namespace FenreLio
 		{
             ChangeRegistationDate = save.ChangeRegistationDate;
             IsControlValue = save.IsControlValue;
+            NotUseInAccount = save.NotUseInAccount;
             Period = save.Period;
             Status = save.Status;
             Value = save.Value;

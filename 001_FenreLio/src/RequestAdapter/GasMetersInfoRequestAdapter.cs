@@ -203,6 +203,7 @@ namespace FenreLio.RequestAdapter
 
 			MeterInfoSave[] mis = AppLk.Storage.LoadAll<MeterInfoSave> (elem => elem.IdAccountAdapter==idAccountAdapter);
 			listMeterInfo.Clear ();
+			dictMeterInfo.Clear ();
 			if (mis != null) {
 				foreach (MeterInfoSave misi in mis) {
 					MeterInfo mi = new MeterInfo (misi);
