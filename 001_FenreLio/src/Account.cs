@@ -604,7 +604,7 @@ namespace FenreLio {
 
 		public Task LoadNextBalanceHistory() {
 			if (balanceHistoryRequestAdapter.Status == EDataStatus.refreshing && balanceHistoryRequestAdapter.Inner.RefreshType == ERefreshType.refreshBegin) {
-				return null;
+				return Task.CompletedTask;
 			}
 			balanceHistoryRequestAdapter.Inner.SetRefreshType(ERefreshType.loadNext);
 			return balanceHistoryRequestAdapter.Refresh();
@@ -645,7 +645,7 @@ namespace FenreLio {
 		}
 		public Task LoadNextPaymentsInfo() {
 			if (paymentInfoRequestAdapter.Status == EDataStatus.refreshing && paymentInfoRequestAdapter.Inner.RefreshType == ERefreshType.refreshBegin) {
-				return null;
+				return Task.CompletedTask;
 			}
 			paymentInfoRequestAdapter.Inner.SetRefreshType(ERefreshType.loadNext);
 			return paymentInfoRequestAdapter.Refresh();
@@ -965,6 +965,16 @@ namespace FenreLio {
 			}
 			IsDisposed = true;
 			RemoveEvents();
+			OnUpdateDeliverySettingsHardRefresh = null;
+			OnUpdateDeliverySettingsHardRefreshError = null;
+			OnVDGOInfoRefresh = null;
+			OnVDGOInfRefreshError = null;
+			OnGasMeterRefresh = null;
+			OnGasMeterRefreshError = null;
+			OnPaymentsInfoRefresh = null;
+			OnPaymentsInfoRefreshError = null;
+			OnBalanceHistoryRefresh = null;
+			OnBalanceHistoryRefreshError = null;
 			foreach (var ra in listAdapters) {
 				ra.Dispose();
 			}

@@ -258,6 +258,7 @@ namespace FenreLio
                 {
                     CurrentAccount = new Account(this, data.Login);
                     MainAccount = CurrentAccount;
+                    listAccaunts.Add(MainAccount);
                     MainAccount.Save();
                 }
                 CurrentAccount.Login(currentPasswordMd5);
