@@ -75,7 +75,6 @@ namespace FenreLio.Registration
                 if (registrationData.Status != value)
                 {
                     registrationData.Status = value;
-                    OnChangeStatus?.Invoke(registrationData.Status);
                 }
             }
         }
@@ -278,6 +277,14 @@ namespace FenreLio.Registration
             {
                 registrationAdapter.Cancel();
             }
+            if (getRegistrationStatusAdapter != null)
+            {
+                getRegistrationStatusAdapter.Cancel();
+            }
+            if (getRegistrationAdapter != null)
+            {
+                getRegistrationAdapter.Cancel();
+            }
         }
 
         public void Dispose()
@@ -288,6 +295,9 @@ namespace FenreLio.Registration
             }
             disposed = true;
             registrationAdapter.Dispose();
+            getRegistrationStatusAdapter.Dispose();
+            getRegistrationAdapter.Dispose();
+            completeRegistrationAdapter.Dispose();
 
             OnError = null;
             OnChangeStatus = null;
