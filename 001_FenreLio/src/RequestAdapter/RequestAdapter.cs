@@ -18,6 +18,8 @@ namespace FenreLio.RequestAdapter
 		const string LOG_TAG = "RequestAdapter";
 		private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 		Task refreshTask;
+		int fillErrorCode;
+		string fillErrorMessage;
 
 		protected RequestAdapter(Account account, ERequestType type)
 		{
@@ -78,6 +80,8 @@ namespace FenreLio.RequestAdapter
 
 				error = await Task.Run(() => Fill(JObject.Parse(answer), token), token);
 				token.ThrowIfCancellationRequested();
+				ErrorCode = fillErrorCode;
+				ErrorMessage = fillErrorMessage;
 
 				if (error == null)
 					ApplyParseData();
@@ -146,14 +150,14 @@ namespace FenreLio.RequestAdapter
 		/// </summary>
 		protected virtual string Fill(JObject root, CancellationToken cancellationToken)
 		{
-			ErrorCode = root["ErrorCode"].ToObjectOrDefault<int>();
-			ErrorMessage = root["ErrorMessage"].ToObjectOrDefault<string>();
+			fillErrorCode = root["ErrorCode"].ToObjectOrDefault<int>();
+			fillErrorMessage = root["ErrorMessage"].ToObjectOrDefault<string>();
 
-			if (ErrorCode == 0)
+			if (fillErrorCode == 0)
 				return null;
-			if (string.IsNullOrEmpty(ErrorMessage))
-				return string.Format("Ошибка сервера (код {0})", ErrorCode);
-			return ErrorMessage;
+			if (string.IsNullOrEmpty(fillErrorMessage))
+				return string.Format("Ошибка сервера (код {0})", fillErrorCode);
+			return fillErrorMessage;
 		}
 
 		/// <summary>
