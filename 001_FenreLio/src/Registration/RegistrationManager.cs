@@ -75,6 +75,7 @@ namespace FenreLio.Registration
                 if (registrationData.Status != value)
                 {
                     registrationData.Status = value;
+                    OnChangeStatus?.Invoke(registrationData.Status);
                 }
             }
         }
