@@ -232,6 +232,8 @@ namespace FenreLio.RequestAdapter
                 UpdateDictServiceInfo();
             } else
             {
+                listServiceInfo.RemoveRange(Skip.Value, listServiceInfo.Count - Skip.Value);
+                UpdateDictServiceInfo();
                 listServiceInfo.AddRange(tmpListServiceInfo);
                 foreach (var item in tmpListServiceInfo)
                 {
