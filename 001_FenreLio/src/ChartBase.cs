@@ -423,9 +423,9 @@ namespace FenreLio
                 }
             }
         }
-        private float DpToPx(float px)
+        private float DpToPx(float dp)
         {
-            return scaledDendity * px;
+            return scaledDendity * dp;
         }
         private float PxToDp(float px)
         {
@@ -506,7 +506,7 @@ namespace FenreLio
             float labelClipExtra = DpToPx(8);
             renderer.SaveState();
             renderer.ClipRect(graphMarginLeft - labelClipExtra, height - graphMarginBottom, width, height);
-            int v1 = (int)firstVisibleX;
+            int v1 = firstVisibleX;
             int guides = (int)_GuidesXDelta;
             int m = v1 % guides;
             int v;
@@ -520,12 +520,12 @@ namespace FenreLio
             while (i <= v2)
             {
                 PointF point = GetGraphPointForXAxis(i) + new SizeF(0, xGradesTopOffset);
-                PointF a1 = new PointF(point.X, point.Y + axisLineSize);
-                path.MoveTo(a1.X, a1.Y);
+                PointF tickEnd = new PointF(point.X, point.Y + axisLineSize);
+                path.MoveTo(tickEnd.X, tickEnd.Y);
                 path.LineTo(point.X, point.Y);
                 string s = labelXCallback((int)i);
-                var lo = paintLabel.TextSize + DpToPx(5);
-                DrawMultilineText(s, a1.X, a1.Y + lo, lo);
+                var lineOffset = paintLabel.TextSize + DpToPx(5);
+                DrawMultilineText(s, tickEnd.X, tickEnd.Y + lineOffset, lineOffset);
                 i += _GuidesXDelta;
             }
             renderer.SetPaint(paintAxisGrade);
@@ -533,10 +533,10 @@ namespace FenreLio
             path.Dispose();
             path2.Dispose();
             renderer.RestoreState();
-            float q1 = height - graphMarginBottom;
-            float q2 = graphMarginLeft - labelClipExtra;
+            float clipTop = height - graphMarginBottom;
+            float clipLeft = graphMarginLeft - labelClipExtra;
             renderer.SetPaint(paintBackground);
-            renderer.DrawGradientRect(q2, q1, labelClipExtra, graphMarginBottom, new PointF(q2, 0), new PointF(q2 + labelClipExtra, 0), BackgroundColor, BackgroundZeroAlpha);
+            renderer.DrawGradientRect(clipLeft, clipTop, labelClipExtra, graphMarginBottom, new PointF(clipLeft, 0), new PointF(clipLeft + labelClipExtra, 0), BackgroundColor, BackgroundZeroAlpha);
         }
         private void DrawMultilineText(string text, float x, float firstLineY, float lineOffset)
         {
@@ -544,8 +544,8 @@ namespace FenreLio
             var y = firstLineY;
             for (int i = 0; i < lns.Length; i++)
             {
-                var sb = paintLabel.GetTextBounds(lns[i]);
-                renderer.DrawText(lns[i], x - sb.Width() * 0.5f - sb.Left, y);
+                var bounds = paintLabel.GetTextBounds(lns[i]);
+                renderer.DrawText(lns[i], x - bounds.Width() * 0.5f - bounds.Left, y);
                 y += lineOffset;
             }
         }
@@ -559,15 +559,15 @@ namespace FenreLio
             while (v <= v2)
             {
                 var y = v;
-                PointF x = GetGraphPointForYAxis(y);
-                PointF a1 = x + new SizeF(graphWidth, 0);
-                path.MoveTo(x.X - axisLineSize, x.Y);
-                path.LineTo(x.X, x.Y);
+                PointF point = GetGraphPointForYAxis(y);
+                PointF guideEnd = point + new SizeF(graphWidth, 0);
+                path.MoveTo(point.X - axisLineSize, point.Y);
+                path.LineTo(point.X, point.Y);
                 string s = labelYCallback(y);
-                var sb = paintLabel.GetTextBounds(s);
-                renderer.DrawText(s, x.X - sb.Width() - axisLineSize - DpToPx(4), x.Y + sb.Bottom * 0.5f);
-                path2.MoveTo(x);
-                path2.LineTo(a1);
+                var bounds = paintLabel.GetTextBounds(s);
+                renderer.DrawText(s, point.X - bounds.Width() - axisLineSize - DpToPx(4), point.Y + bounds.Bottom * 0.5f);
+                path2.MoveTo(point);
+                path2.LineTo(guideEnd);
                 v += _GuidesValuesDelta;
             }
             renderer.SetPaint(paintAxisGrade);
@@ -667,7 +667,7 @@ namespace FenreLio
                     int fi = s.FirstVisibleIdx;
                     int li = s.LastVisibleIdx;
                     PointF c0 = GetGraphPoint(0, 0);
-                    var b = c0.Y;
+                    var baseY = c0.Y;
                     var hw = GetGraphPointForXAxis(0.35f).X - c0.X;
                     for (int i = fi; i <= li; i++)
                     {
@@ -677,7 +677,7 @@ namespace FenreLio
                             v = clipR.yMin;
                         if (v > clipR.yMax)
                             v = clipR.yMax;
-                        path.AddRect(c.X - hw, c.Y, c.X + hw, b);
+                        path.AddRect(c.X - hw, c.Y, c.X + hw, baseY);
                     }
                     renderer.DrawPath(path);
                 }
@@ -687,12 +687,11 @@ namespace FenreLio
         private void DrawAxis()
         {
             renderer.SetPaint(paintAxis);
-            float v1 = 0;
-            float v2 = height - graphMarginBottom;
+            float top = 0;
+            float bottom = height - graphMarginBottom;
             float x = graphMarginLeft;
-            float width1 = width;
-            renderer.DrawLine(x, v2, width1, v2);
-            renderer.DrawLine(x, v2, x, v1);
+            renderer.DrawLine(x, bottom, width, bottom);
+            renderer.DrawLine(x, bottom, x, top);
         }
         private PointF GetGraphPoint(PointChange p)
         {
@@ -819,8 +818,7 @@ namespace FenreLio
         {
             foreach (var kv in seriesByName)
             {
-                var pp = kv.Value.Points;
-                foreach (var x in pp)
+                foreach (var x in kv.Value.Points)
                 {
                     x.Value = x.TargetValue;
                 }

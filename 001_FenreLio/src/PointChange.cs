@@ -9,9 +9,9 @@ namespace FenreLio
         /// предыдущее значение, для производных
         /// </summary>
         public float OldValue;
-        public PointChange(int X, float value)
+        public PointChange(int x, float value)
         {
-            this.X = X;
+            this.X = x;
             this.TargetValue = value;
             this.OldValue = 0;
             this.Value = 0;
