@@ -28,14 +28,14 @@ namespace FenreLio.RequestAdapter
 
         protected override string GetRequestParams()
         {
-            var params1 = new StringBuilder();
+            var paramsBuilder = new StringBuilder();
 
             var baseParams = base.GetRequestParams();
 
             if (baseParams != null)
-                params1.Append(baseParams);
+                paramsBuilder.Append(baseParams);
 
-            return params1.ToString();
+            return paramsBuilder.ToString();
         }
 
         protected override string Fill(JObject root, CancellationToken cancellationToken)

@@ -27,8 +27,7 @@ namespace FenreLio.RequestAdapter
 		protected override async Task<string> SendRequest (CancellationToken token)
 		{
 			string method = "CompleteQuickRegistration";
-			string ans = await AppLk.RequestManager.Post(method, GetPostContent(), EService.main, token);
-			return ans;
+			return await AppLk.RequestManager.Post(method, GetPostContent(), EService.main, token);
 		}
 
 		private HttpContent GetPostContent()

@@ -24,8 +24,7 @@ namespace FenreLio.RequestAdapter
 
 		protected override async Task<string> SendRequest (CancellationToken token)
 		{
-			string ans = await AppLk.RequestManager.Post("CompleteRegistrationRequest", GetPostContent(), EService.main, token);
-			return ans;
+			return await AppLk.RequestManager.Post("CompleteRegistrationRequest", GetPostContent(), EService.main, token);
 		}
 		private HttpContent GetPostContent()
 		{

@@ -210,8 +210,8 @@ namespace FenreLio.RequestAdapter
 					string idAccountAdapterMeter = idAccountAdapter + " " +mi.Id;
 					MeterDataSave[] meterDatas = AppLk.Storage.LoadAll<MeterDataSave> (elem => elem.IdAccountAdapterMeter == idAccountAdapterMeter);
 					if (meterDatas != null) {
-						foreach (MeterDataSave paymentInfo in meterDatas) {
-							mi.AddMeterData (new MeterData (paymentInfo));
+						foreach (MeterDataSave meterDataSave in meterDatas) {
+							mi.AddMeterData (new MeterData (meterDataSave));
 						}
 					}
 					SealInfoSave[] sealInfoSaves = AppLk.Storage.LoadAll<SealInfoSave> (elem => elem.IdAccountAdapterMeter==idAccountAdapterMeter);

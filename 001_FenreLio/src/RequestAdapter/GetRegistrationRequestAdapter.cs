@@ -22,8 +22,7 @@ namespace FenreLio.RequestAdapter
 		protected override async Task<string> SendRequest (CancellationToken token)
 		{
 			string reqString = string.Format("GetRegistrationRequest?requestGuid={0}", registrationInfo.RequestGuid);
-			string ans = await AppLk.RequestManager.Get(reqString, EService.main, token);
-			return ans;
+			return await AppLk.RequestManager.Get(reqString, EService.main, token);
 		}
 
 		protected override string Fill(JObject root, CancellationToken cancellationToken)

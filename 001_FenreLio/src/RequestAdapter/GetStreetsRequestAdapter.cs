@@ -41,8 +41,7 @@ namespace FenreLio.RequestAdapter
 		{
 			string reqString = string.Format("GetStreets?cityId={0}&text={1}&Take={2}", CityId
 				, SearchText.EscapeForUrl(), _Take);
-			string ans = await AppLk.RequestManager.Get(reqString, EService.main, token);
-			return ans;
+			return await AppLk.RequestManager.Get(reqString, EService.main, token);
 		}
 
 		private List<StreetInfo> streets = new List<StreetInfo>();

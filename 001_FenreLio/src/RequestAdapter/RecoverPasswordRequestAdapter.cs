@@ -25,8 +25,7 @@ namespace FenreLio.RequestAdapter
 		protected override async Task<string> SendRequest (CancellationToken token)
 		{
 			string reqString = string.Format ("RestorePassword?login={0}", login);
-			string ans = await AppLk.RequestManager.Get(reqString, EService.main, token);
-			return ans;
+			return await AppLk.RequestManager.Get(reqString, EService.main, token);
 		}
 	}
 }

@@ -37,8 +37,7 @@ namespace FenreLio.RequestAdapter
 				method = "SpecifyRegistrationRequest";
 				LastRequestWasCreate = false;
 			}
-			string ans = await AppLk.RequestManager.Post(method, GetPostContent(), EService.main, token);
-			return ans;
+			return await AppLk.RequestManager.Post(method, GetPostContent(), EService.main, token);
 		}
 
 		private HttpContent GetPostContent()

@@ -38,9 +38,7 @@ namespace FenreLio.RequestAdapter
                     url += "&" + requestParams;
                 }
 
-                var result = await AppLk.RequestManager.Get(url, EService.main, token);
-
-                return result;
+                return await AppLk.RequestManager.Get(url, EService.main, token);
             }
 
             else if (this.Type == ERequestType.post)
@@ -48,8 +46,7 @@ namespace FenreLio.RequestAdapter
                 var content = GetHttpContent();
 
                 var name = GetRequestName();
-                var result = await AppLk.RequestManager.Post(name, content, EService.main, token);
-                return result;
+                return await AppLk.RequestManager.Post(name, content, EService.main, token);
             }
             else if (this.Type == ERequestType.postJson)
             {
@@ -74,8 +71,7 @@ namespace FenreLio.RequestAdapter
                 content.Headers.Clear();
                 content.Headers.Add("Content-Type", "application/json");
 
-                var result = await AppLk.RequestManager.Post(name, content, EService.main, token);
-                return result;
+                return await AppLk.RequestManager.Post(name, content, EService.main, token);
             }
 
 

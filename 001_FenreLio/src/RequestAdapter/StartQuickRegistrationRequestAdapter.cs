@@ -26,8 +26,7 @@ namespace FenreLio.RequestAdapter
 		protected override async Task<string> SendRequest (CancellationToken token)
 		{
 			string method = "StartQuickRegistration";
-			string ans = await AppLk.RequestManager.Post(method, GetPostContent(), EService.main, token);
-			return ans;
+			return await AppLk.RequestManager.Post(method, GetPostContent(), EService.main, token);
 		}
 
 		private HttpContent GetPostContent()
