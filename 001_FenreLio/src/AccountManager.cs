@@ -215,8 +215,7 @@ namespace FenreLio
             {
                 return;
             }
-            var storage = AppLk.Storage;
-            storage.SaveAsync(new AccountManagerSave()
+            AppLk.Storage.SaveAsync(new AccountManagerSave()
             {
                 Login = MainAccount.Number,
                 MD5_Secret = currentPasswordMd5

@@ -190,8 +190,7 @@ namespace FenreLio
 
         public void Save()
         {
-            var ops = GetSaveOperations();
-            AppLk.Storage.SaveAllAsync(ops);
+            AppLk.Storage.SaveAllAsync(GetSaveOperations());
         }
 
         public void Load()

@@ -48,17 +48,17 @@ namespace FenreLio
 
 		private static void CreateTrests()
 		{
-			var tests = new Dictionary<ETrest, ItemInfo>();
-			tests.Add(ETrest.Buzuluk, new ItemInfo("", "г. Бузулук, ул. Примерная, д. 1", "+7 (000) 000-00-01", "+7 (000) 000-00-02", "+7 (000) 000-00-03"));
-			tests.Add(ETrest.Buguruslan, new ItemInfo("", "г. Бугуруслан, ул. Примерная, д. 2", "+7 (000) 000-00-04", "+7 (000) 000-00-05", ""));
-			tests.Add(ETrest.Sorochinsk, new ItemInfo("", "г. Сорочинск, ул. Примерная, д. 3", "+7 (000) 000-00-06", "+7 (000) 000-00-07"));
-			tests.Add(ETrest.OrenburgSelgaz, new ItemInfo("Оренбургский район", "г. Оренбург, ул. Примерная, д. 4", "+7 (000) 000-00-08", "+7 (000) 000-00-09"));
-			tests.Add(ETrest.OrenburgCyrerio, new ItemInfo("Оренбург", "г. Оренбург, ул. Примерная, д. 5", "+7 (000) 000-00-10"));
-			tests.Add(ETrest.Mednogorsk, new ItemInfo("", "г. Медногорск, ул. Примерная, д. 6", "+7 (000) 000-00-11", "+7 (000) 000-00-12"));
-			tests.Add(ETrest.Sol_Ileck, new ItemInfo("", "г. Соль-Илецк, ул. Примерная, д. 7", "+7 (000) 000-00-13", "+7 (000) 000-00-14"));
-			tests.Add(ETrest.Gai, new ItemInfo("", "г. Гай, ул. Примерная, д. 8", "+7 (000) 000-00-15"));
-			tests.Add(ETrest.Orsk, new ItemInfo("", "г. Орск, ул. Примерная, д. 9", "+7 (000) 000-00-16", "+7 (000) 000-00-17", "+7 (000) 000-00-18"));
-			_Trests = tests;
+			var trests = new Dictionary<ETrest, ItemInfo>();
+			trests.Add(ETrest.Buzuluk, new ItemInfo("", "г. Бузулук, ул. Примерная, д. 1", "+7 (000) 000-00-01", "+7 (000) 000-00-02", "+7 (000) 000-00-03"));
+			trests.Add(ETrest.Buguruslan, new ItemInfo("", "г. Бугуруслан, ул. Примерная, д. 2", "+7 (000) 000-00-04", "+7 (000) 000-00-05", ""));
+			trests.Add(ETrest.Sorochinsk, new ItemInfo("", "г. Сорочинск, ул. Примерная, д. 3", "+7 (000) 000-00-06", "+7 (000) 000-00-07"));
+			trests.Add(ETrest.OrenburgSelgaz, new ItemInfo("Оренбургский район", "г. Оренбург, ул. Примерная, д. 4", "+7 (000) 000-00-08", "+7 (000) 000-00-09"));
+			trests.Add(ETrest.OrenburgCyrerio, new ItemInfo("Оренбург", "г. Оренбург, ул. Примерная, д. 5", "+7 (000) 000-00-10"));
+			trests.Add(ETrest.Mednogorsk, new ItemInfo("", "г. Медногорск, ул. Примерная, д. 6", "+7 (000) 000-00-11", "+7 (000) 000-00-12"));
+			trests.Add(ETrest.Sol_Ileck, new ItemInfo("", "г. Соль-Илецк, ул. Примерная, д. 7", "+7 (000) 000-00-13", "+7 (000) 000-00-14"));
+			trests.Add(ETrest.Gai, new ItemInfo("", "г. Гай, ул. Примерная, д. 8", "+7 (000) 000-00-15"));
+			trests.Add(ETrest.Orsk, new ItemInfo("", "г. Орск, ул. Примерная, д. 9", "+7 (000) 000-00-16", "+7 (000) 000-00-17", "+7 (000) 000-00-18"));
+			_Trests = trests;
 		}
 
 		private static void CreateInfos()
