@@ -184,8 +184,8 @@ namespace FenreLio.Droid
 			attrsArray.Recycle();
 		}
 
-		private float DpToPx(float px) {
-			return TypedValue.ApplyDimension(ComplexUnitType.Dip, px, Context.Resources.DisplayMetrics);
+		private float DpToPx(float dp) {
+			return TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, Context.Resources.DisplayMetrics);
 		}
 
 		private void Init() {
@@ -256,8 +256,7 @@ namespace FenreLio.Droid
 			var captionX = MathExt.Lerp(captionXStart, captionXEnd, _CaptionParam);
 			canvas.DrawText(_Caption, captionX, captionY - _CaptionPaddingBottom, paintCaption);
 
-			var curr = Locale.Curr;
-			var currSign = curr.CurrencySymbol;
+			var currSign = Locale.Curr.CurrencySymbol;
 			paintCurrency.GetTextBounds(currSign, 0, currSign.Length, bounds);
 			canvas.DrawText(currSign, right - _ValuePaddingRight, captionY - _ValuePaddingBottom, paintCurrency);
 

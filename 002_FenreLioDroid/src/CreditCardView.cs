@@ -277,13 +277,13 @@ namespace FenreLio.Droid
 			et.SetSelection(et.Text.Length);
 		}
 
-		private bool IsInputCorrect(IEditable s, int size, int dividerPosition, char divider)
+		private bool IsInputCorrect(IEditable s, int size, int dividerModulo, char divider)
 		{
 			bool res = s.Length() <= size;
 
 			for (int i = 0; i < s.Length(); i++)
 			{
-				if (i > 0 && (i + 1) % dividerPosition == 0)
+				if (i > 0 && (i + 1) % dividerModulo == 0)
 				{
 					res &= divider == s.CharAt(i);
 				}

@@ -52,8 +52,7 @@ namespace FenreLio.Droid
                 var position = SelectionStart;
                 if (position >= 0)
                 {
-                    var text = Text.Insert(position, "\n");
-                    Text = text;
+                    Text = Text.Insert(position, "\n");
                     SetSelection(position + 1);
                     return true;
                 }
@@ -63,11 +62,11 @@ namespace FenreLio.Droid
 
         public override IInputConnection OnCreateInputConnection(EditorInfo outAttrs)
         {
-            var _base = base.OnCreateInputConnection(outAttrs);
+            var connection = base.OnCreateInputConnection(outAttrs);
             if (_DisableEnterAction)
                 outAttrs.ImeOptions &= ~ImeFlags.NoEnterAction;
             outAttrs.Dispose();
-            return _base;
+            return connection;
         }
 
         protected override void Dispose(bool disposing)

@@ -165,8 +165,7 @@ namespace FenreLio.Droid
                 int pos = SelectionStart;
                 if (pos >= 0)
                 {
-                    string str = Text.Insert(pos, "\n");
-                    Text = str;
+                    Text = Text.Insert(pos, "\n");
                     SetSelection(pos + 1);
                     return true;
                 }

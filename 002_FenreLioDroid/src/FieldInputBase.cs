@@ -921,18 +921,18 @@ namespace FenreLio.Droid
 
         protected override IParcelable OnSaveInstanceState()
         {
-            var suState = new SavedState(base.OnSaveInstanceState());
-            suState.ChildenStates = new SparseArray();
+            var savedState = new SavedState(base.OnSaveInstanceState());
+            savedState.ChildenStates = new SparseArray();
             for (int i = 0; i < this.ChildCount; ++i)
             {
-                GetChildAt(i).SaveHierarchyState(suState.ChildenStates);
+                GetChildAt(i).SaveHierarchyState(savedState.ChildenStates);
             }
-            suState.ShowDialog = this.datePickerDialog != null;
-            suState.LastSetDate = this.LastSetDate;
-            suState.LastFilePath = this.LastFilePath;
-            suState.Focused = tiMain.HasFocus;
+            savedState.ShowDialog = this.datePickerDialog != null;
+            savedState.LastSetDate = this.LastSetDate;
+            savedState.LastFilePath = this.LastFilePath;
+            savedState.Focused = tiMain.HasFocus;
 
-            return suState;
+            return savedState;
         }
 
         protected override void OnRestoreInstanceState(IParcelable state)

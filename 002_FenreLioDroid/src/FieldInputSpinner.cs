@@ -131,11 +131,11 @@ namespace FenreLio.Droid
                     using (var t = dialog.GetButton((int)DialogButtonType.Negative))
                         t?.SetTextColor(color);
 
-                    using (var _t = dialog.FindViewById<TextView>(this.Resources.GetIdentifier("alertTitle", "id", "android")))
+                    using (var titleView = dialog.FindViewById<TextView>(this.Resources.GetIdentifier("alertTitle", "id", "android")))
                     {
-                        if (_t != null)
-                            _t.Gravity = GravityFlags.Center;
-                        _t?.SetTextColor(color);
+                        if (titleView != null)
+                            titleView.Gravity = GravityFlags.Center;
+                        titleView?.SetTextColor(color);
                     }
 
                     dialog.CancelEvent += (s, e) =>

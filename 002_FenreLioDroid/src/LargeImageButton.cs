@@ -96,8 +96,8 @@ namespace FenreLio.Droid
                             imageView.SetImageResource(res);
                             break;
                         case Resource.Styleable.CustomAttributes_srcCompat:
-                            int res2 = a.GetResourceId(attr, Resource.Drawable.SelSettingsIco);
-                            imageView.SetImageResource(res2);
+                            int srcCompatRes = a.GetResourceId(attr, Resource.Drawable.SelSettingsIco);
+                            imageView.SetImageResource(srcCompatRes);
                             break;
                         default:
                             break;

@@ -144,15 +144,15 @@ namespace FenreLio.Droid
                 {
                     using (Bitmap bitmap = ((Android.Graphics.Drawables.BitmapDrawable)imageView.Drawable).Bitmap)
                     {
-                        float point1Left = (float)(circleRect.Left - imageRect.Left) / (float)imageRect.Width();
-                        int croppedStartX = (int)((float)bitmap.Width * point1Left);
-                        float point2Left = (float)(circleRect.Right - imageRect.Right) / (float)imageRect.Width();
-                        int croppedTmpEndX = (int)((float)bitmap.Width + (float)bitmap.Width * point2Left);
+                        float point1X = (float)(circleRect.Left - imageRect.Left) / imageRect.Width();
+                        int croppedStartX = (int)(bitmap.Width * point1X);
+                        float point2X = (float)(circleRect.Right - imageRect.Right) / imageRect.Width();
+                        int croppedTmpEndX = (int)(bitmap.Width + bitmap.Width * point2X);
 
-                        float point1Right = (float)(circleRect.Top - imageRect.Top) / (float)imageRect.Height();
-                        int croppedStartY = (int)((float)bitmap.Height * point1Right);
-                        float point2Right = (float)(circleRect.Bottom - imageRect.Bottom) / (float)imageRect.Height();
-                        int croppedTmpEndY = (int)((float)bitmap.Height + (float)bitmap.Height * point2Right);
+                        float point1Y = (float)(circleRect.Top - imageRect.Top) / imageRect.Height();
+                        int croppedStartY = (int)(bitmap.Height * point1Y);
+                        float point2Y = (float)(circleRect.Bottom - imageRect.Bottom) / imageRect.Height();
+                        int croppedTmpEndY = (int)(bitmap.Height + bitmap.Height * point2Y);
 
                         int croppedWidth = System.Math.Abs(croppedTmpEndX - croppedStartX);
                         int croppedHeight = System.Math.Abs(croppedTmpEndY - croppedStartY);
