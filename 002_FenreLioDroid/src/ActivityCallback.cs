@@ -320,10 +320,10 @@ namespace FenreLio.Droid
 
         private void AddData()
         {
-            var bankListCB = AppLk.AccountManager.CurrentAccount.GetCallbacksList();
-            var clientListBC = AppLk.AccountManager.CurrentAccount.GetClientCallbacksList();
-            this.AddCallbacks(bankListCB);
-            this.AddCallbacks(clientListBC);
+            var callbacksList = AppLk.AccountManager.CurrentAccount.GetCallbacksList();
+            var clientCallbacksList = AppLk.AccountManager.CurrentAccount.GetClientCallbacksList();
+            this.AddCallbacks(callbacksList);
+            this.AddCallbacks(clientCallbacksList);
             if(this.lastSelectedIndex >= 0)
             {
                 this.recyclerView.ScrollToPosition(this.lastSelectedIndex);

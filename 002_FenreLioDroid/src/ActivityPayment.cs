@@ -212,10 +212,10 @@ namespace FenreLio.Droid
 			HideProgress();
 			lastPayment = payment;
 
-			Intent startSuccessActivityIntent = new Intent(this, typeof(ActivityPaymentBrowser));
-			startSuccessActivityIntent.PutExtra(BundleFields.Url, payment.Link);
-			startSuccessActivityIntent.PutExtra(BundleFields.Id, payment.Id);
-			StartActivityForResult(startSuccessActivityIntent, REQUEST_CODE_PAYMENT);
+			Intent startPaymentBrowserIntent = new Intent(this, typeof(ActivityPaymentBrowser));
+			startPaymentBrowserIntent.PutExtra(BundleFields.Url, payment.Link);
+			startPaymentBrowserIntent.PutExtra(BundleFields.Id, payment.Id);
+			StartActivityForResult(startPaymentBrowserIntent, REQUEST_CODE_PAYMENT);
 		}
 
 		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)

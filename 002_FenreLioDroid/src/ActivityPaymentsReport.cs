@@ -87,7 +87,7 @@ namespace FenreLio.Droid
 		private void SaveScroll(Bundle outState)
 		{
 			int firstItem = layoutManager.FindFirstVisibleItemPosition();
-			View firstView = ((ViewGroup)recyclerView).GetChildAt(0);
+			View firstView = recyclerView.GetChildAt(0);
 			int top = firstView == null ? 0 : firstView.Top - firstView.PaddingTop;
 
 			outState.PutInt(BundleFields.Index, firstItem);
@@ -240,7 +240,7 @@ namespace FenreLio.Droid
 			public void FillView(RecyclerView.ViewHolder viewHolder, PaymentInfo data, KeyDate keyDate, ListGroupByDateRecyclerAdapter<PaymentInfo> adapter)
 			{
 				ViewHolder holder = viewHolder as ViewHolder;
-				(viewHolder as ViewHolder).tvDate.Text = data.Month.ToString(@"dd MMMM yyyy г.");
+				holder.tvDate.Text = data.Month.ToString(@"dd MMMM yyyy г.");
 				holder.tvPlace.Text = data.Location;
 				holder.tvSum.Text = Locale.CurrencyFormat(data.Amount);
 			}

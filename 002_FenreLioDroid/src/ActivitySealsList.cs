@@ -38,8 +38,8 @@ namespace FenreLio.Droid
 			notFoundView = FindViewById<TextView>(Resource.Id.notFound);
 			var progressView = FindViewById<LinearLayout>(Resource.Id.progress);
 
-			var meterGuid = int.Parse(Intent.Extras.GetString(BundleFields.Guid));
-			meterInfo = AppLk.AccountManager.CurrentAccount.GetMeterInfo(meterGuid);
+			var meterId = int.Parse(Intent.Extras.GetString(BundleFields.Guid));
+			meterInfo = AppLk.AccountManager.CurrentAccount.GetMeterInfo(meterId);
 			if (meterInfo != null)
 			{
 				SupportActionBar.Title += " " + meterInfo.Model + " " + meterInfo.SerialNumber;
@@ -212,7 +212,7 @@ namespace FenreLio.Droid
 			public void FillView(RecyclerView.ViewHolder viewHolder, SealInfo data, KeyDate keyDate, ListGroupByDateRecyclerAdapter<SealInfo> adapter)
 			{
 				var item = viewHolder as ViewHolder;
-				(viewHolder as ViewHolder).Date.Text = data.Month.ToString("dd MMMM, ddd");
+				item.Date.Text = data.Month.ToString("dd MMMM, ddd");
 				item.Number.Text = data.Number.ToString();
 			}
 

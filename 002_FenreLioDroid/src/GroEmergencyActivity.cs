@@ -70,9 +70,9 @@ namespace FenreLio.Droid {
 
             fieldInputLocation = FindViewById<FieldInputSpinner>(Resource.Id.fieldInputLocation);
 
-            var ownOrders = Info.EmergencyInfos;
-            var ownOrderNames = (from info in ownOrders select info.Name);
-            fieldInputLocation.SetItems(ownOrderNames.ToList());
+            var emergencyInfos = Info.EmergencyInfos;
+            var locationNames = (from info in emergencyInfos select info.Name);
+            fieldInputLocation.SetItems(locationNames.ToList());
             fieldInputLocation.HideImage = true;
             fieldInputLocation.SetTextGravity(GravityFlags.Center);
         }
