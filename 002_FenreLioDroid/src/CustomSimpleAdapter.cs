@@ -61,14 +61,14 @@ namespace FenreLio.Droid
                     tv.Text = "";
             }
 
-            foreach (var dd in data[position])
+            foreach (var pair in data[position])
             {
-                int res = GetResource(dd.Key);
-                if (dd.Value is string)
+                int res = GetResource(pair.Key);
+                if (pair.Value is string)
                 {
                     var tv = view.FindViewById<TextView>(res);
                     if (tv != null)
-                        tv.Text = (string)dd.Value;
+                        tv.Text = (string)pair.Value;
                 }
             }
             return view;

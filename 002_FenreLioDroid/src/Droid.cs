@@ -803,22 +803,22 @@ namespace FenreLio.Droid
 
 			string param = this.Intent.GetStringExtra("LaunchParams");
 			bool bPerformActivity = true;
-			using (var account = new Intent(this, typeof(GroStartActivity)))
+			using (var intent = new Intent(this, typeof(GroStartActivity)))
 			{
 				// goto auth
 				if (AppLk.AccountManager.CurrentAccount == null)
 				{
-					account.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
-					// goerz body for notification
+					intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
+					// pass the notification's launch parameters on
 					if (param != null)
 					{
-						account.PutExtra("LaunchParams", param);
+						intent.PutExtra("LaunchParams", param);
 						bPerformActivity = true;
 					}
 				}
 
 				if (bPerformActivity)
-					this.StartActivity(account);
+					this.StartActivity(intent);
 			}
 
 			// стартуем сервис если первый запуск

@@ -74,9 +74,9 @@ namespace FenreLio.Droid
 		{
 			var newsSet = NewsManager.GetListNews();
 			foreach (var news in newsSet) {
-				var ins = new FieldInfoItem(news.Date.ToString("dd.MM.yyyy"), news.Caption);
-				ins.Tag = news.Guid;
-				adapter.Add(ins);
+				var newsItem = new FieldInfoItem(news.Date.ToString("dd.MM.yyyy"), news.Caption);
+				newsItem.Tag = news.Guid;
+				adapter.Add(newsItem);
 			}
 		}
 

@@ -14,8 +14,7 @@ namespace FenreLio.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-            View view = inflater.Inflate(Resource.Layout.fragment_placeholder, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.fragment_placeholder, container, false);
         }
 
         public override void OnDestroy()

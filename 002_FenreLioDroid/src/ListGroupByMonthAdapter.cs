@@ -14,10 +14,10 @@ namespace FenreLio.Droid
         {
             public KeyDate Date;
             public T Info;
-            public ItemData( T si , DateTime date)
+            public ItemData( T info , DateTime date)
             {
                 Date = new KeyDate(date.Year, date.Month);
-                Info = si;
+                Info = info;
             }
 
             public ItemData(KeyDate date)
@@ -57,14 +57,14 @@ namespace FenreLio.Droid
         }
         #endregion
 
-        public void Add(T bi, DateTime date, bool notifyDataChanged = true)
+        public void Add(T item, DateTime date, bool notifyDataChanged = true)
         {
-            AddSilent(bi, date);
+            AddSilent(item, date);
             if (notifyDataChanged)
                 NotifyDataSetChanged();
         }
 
-        void AddSilent( T si , DateTime date)
+        void AddSilent( T item , DateTime date)
         {
             var keyDate = new KeyDate(date.Year, date.Month);
 
@@ -74,19 +74,19 @@ namespace FenreLio.Droid
                 int res = listData[i].Date.CompareTo(keyDate);
                 if (res == 0)
                 {
-                    listData.Insert(i + 1, new ItemData(si, date));
+                    listData.Insert(i + 1, new ItemData(item, date));
                     return;
                 }
 
                 if (res > 0)
                 {
-                    listData.Insert(i + 1, new ItemData(si, date));
+                    listData.Insert(i + 1, new ItemData(item, date));
                     listData.Insert(i + 1, new ItemData(keyDate));
                     return;
                 }
             }
 
-            listData.Insert(0, new ItemData(si, date));
+            listData.Insert(0, new ItemData(item, date));
             listData.Insert(0, new ItemData(keyDate));
         }
 

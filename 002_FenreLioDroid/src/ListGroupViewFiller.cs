@@ -23,8 +23,7 @@ namespace FenreLio.Droid
 
         public RecyclerView.ViewHolder GetViewHolder(View view, Action<int> onClick)
         {
-            var vh = new ViewHolderHeader(view) { tvMonth = view.FindViewById<TextView>(Resource.Id.tvMonth), };
-            return vh;
+            return new ViewHolderHeader(view) { tvMonth = view.FindViewById<TextView>(Resource.Id.tvMonth), };
         }
 
         int GetColorRes(int pos)

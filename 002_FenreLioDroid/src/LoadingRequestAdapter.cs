@@ -124,19 +124,19 @@ namespace FenreLio.Droid
                 }
 
                 String filterString = constraint.ToString().ToLower();
-                var tmp = new List<E>();
+                var filtered = new List<E>();
 
                 lock (parent.list)
                 {
-                    foreach (var si in parent.list)
+                    foreach (var item in parent.list)
                     {
-                        if (si.GetFilterableString().ToLower().Contains(filterString))
-                            tmp.Add(si);
+                        if (item.GetFilterableString().ToLower().Contains(filterString))
+                            filtered.Add(item);
                     }
                 }
 
-                returnObj.Count = tmp.Count;
-                returnObj.Values = new JavaObjectWrapper<List<E>>(tmp);
+                returnObj.Count = filtered.Count;
+                returnObj.Values = new JavaObjectWrapper<List<E>>(filtered);
                 return returnObj;
             }
 

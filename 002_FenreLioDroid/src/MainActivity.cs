@@ -94,7 +94,6 @@ namespace FenreLio.Droid
             _Toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.main_Toolbar);
 
             SetSupportActionBar(_Toolbar);
-			var a = _Toolbar.ContentInsetLeft;
 
 			navigationView = FindViewById<NavigationView>(Resource.Id.main_NavigationView);
             navigationView.NavigationItemSelected += DrawerMenuSelectedItem;
@@ -142,9 +141,6 @@ namespace FenreLio.Droid
 			}
 			else
 				LoadFragment(Resource.Id.nav_main_home, false, true);
-
-            int dpi = Resources.DisplayMetrics.DensityDpi;
-			var scale = Resources.DisplayMetrics.Density;
 
 			OnGlobalLayoutListener listener = new OnGlobalLayoutListener(parentLayout);
 			listener.OnLoadLayout += GlobalLayoutListener_OnLoadLayout;
@@ -338,12 +334,12 @@ namespace FenreLio.Droid
 			accauntNumberAdapter.AddAll(numbersString);
 			accauntNumberAdapter.NotifyDataSetChanged();
 
-			var tmp = AppLk.AccountManager.MainAccount.Name;
-			nameInitialsView.Text = Locale.GetInitialsFromName(tmp);
-			if (tmp != null)
+			var name = AppLk.AccountManager.MainAccount.Name;
+			nameInitialsView.Text = Locale.GetInitialsFromName(name);
+			if (name != null)
 			{
-				tmp = tmp.Trim();
-				nameView.Text = tmp;
+				name = name.Trim();
+				nameView.Text = name;
 			}
 			else
 				nameView.Text = "Нет данных";
@@ -371,10 +367,6 @@ namespace FenreLio.Droid
 			for (int i = 0; i < Toolbar.ChildCount; i++)
 			{
 				var child = Toolbar.GetChildAt(i);
-
-				var width = child.Width;
-				var height = child.Height;
-				var left = child.Left;
 
 				if (child is TextView)
 					TitleLeft = child.Left;
@@ -815,8 +807,8 @@ namespace FenreLio.Droid
 						txtInfo.MovementMethod = LinkMovementMethod.Instance;
 						txtInfo.Clickable = true;
 						txtInfo.LinksClickable = true;
-						string tmp = Resources.GetString(Resource.String.aboutMessage);
-						txtInfo.TextFormatted = Html.FromHtml(tmp);
+						string aboutMessage = Resources.GetString(Resource.String.aboutMessage);
+						txtInfo.TextFormatted = Html.FromHtml(aboutMessage);
 					}
 
 					builder.SetView(view);

@@ -387,20 +387,20 @@ namespace FenreLio.Droid
 
 			dialog.Show();
 
-			var acc = Resources.GetColor(Resource.Color.colorAccent);
+			var accentColor = Resources.GetColor(Resource.Color.colorAccent);
 
 			var btnPositive = dialog.GetButton((int)DialogButtonType.Positive);
-			var btnNegative = (TextView)dialog.GetButton((int)DialogButtonType.Negative);
+			var btnNegative = dialog.GetButton((int)DialogButtonType.Negative);
 
-			btnPositive.SetTextColor(acc);
-			btnNegative.SetTextColor(acc);
+			btnPositive.SetTextColor(accentColor);
+			btnNegative.SetTextColor(accentColor);
 
 			btnPositive.Text = Resources.GetString(Resource.String.ok);
 			btnNegative.Text = Resources.GetString(Resource.String.cancel);
 
 			var titleId = Context.Resources.GetIdentifier("android:id/alertTitle", null, null);
 
-			dialog.FindViewById<TextView>(titleId).SetTextColor(acc);
+			dialog.FindViewById<TextView>(titleId).SetTextColor(accentColor);
 		}
 
 		private static void HideDaySpinner(DatePickerDialog dialog)
