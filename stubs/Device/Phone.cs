@@ -22,7 +22,7 @@ namespace FenreLio.Device
         public const string Help = "commands: screen | tap ID|TEXT (a view, or a web page's link) | type ID TEXT | ime ID | menu ID|home | select ID N | back | swipe [ID]"
             + " | wait [S] | boot | jobs | notify N | drag ID DX | gallery FILE | answer N|cancel | recreate | quit   (ID: an id name, or PARENT/ID)";
 
-        /// <summary>Resources folder of the app (002_FenreLioDroid/Resources); found from the exe or the current folder when null.</summary>
+        /// <summary>Resources folder of the app (FenreLio.Droid/Resources); found from the exe or the current folder when null.</summary>
         public string ResourcesDir;
         /// <summary>How long each command waits for the UI loop to settle (real time).</summary>
         public TimeSpan Settle = TimeSpan.FromMilliseconds(500);
@@ -57,11 +57,11 @@ namespace FenreLio.Device
             foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
                 for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
                 {
-                    var r = Path.Combine(d.FullName, "002_FenreLioDroid", "Resources");
+                    var r = Path.Combine(d.FullName, "FenreLio.Droid", "Resources");
                     if (Directory.Exists(r))
                         return r;
                 }
-            throw new DirectoryNotFoundException("002_FenreLioDroid/Resources not found: pass --res DIR");
+            throw new DirectoryNotFoundException("FenreLio.Droid/Resources not found: pass --res DIR");
         }
 
         /// <summary>Runs one command line and returns the screen after it (or the error).</summary>

@@ -245,7 +245,7 @@ namespace FenreLio.Tests
         [Fact]
         public void AboutShowsTheManifestsVersion()
         {
-            var manifest = XDocument.Load(Path.Combine(RepoDir, "002_FenreLioDroid", "Properties", "AndroidManifest.xml"));
+            var manifest = XDocument.Load(Path.Combine(RepoDir, "FenreLio.Droid", "Properties", "AndroidManifest.xml"));
             var version = (string)manifest.Root.Attribute(XName.Get("versionName", "http://schemas.android.com/apk/res/android"));
             LogIn();
             var s = Do("menu nav_main_about");
